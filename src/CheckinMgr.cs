@@ -118,7 +118,7 @@ namespace Briteza.Pdm.Addin.Creo
             {
                 if (!RightObj3DDocumentHelper.Documentation.CheckCheckOutInRev(m_DocLocker.JobjA, null))
                 {
-                    BritezaFormMessage.Show("您没有针对文档[" + (new BritezaObjectRef()).GetLabel()
+                    BritezaFormMessage.Show("您没有针对文档[" + (new BritezaObjectRef(m_DocLocker.JobjA)).GetLabel()
                             + "]出入库的权限，不允许升版入库！", emMessageType.MessageWarning);
                     return false;
                 }
@@ -127,7 +127,7 @@ namespace Briteza.Pdm.Addin.Creo
             {
                 if (!RightObj3DDocumentHelper.Documentation.CheckCheckOutIn(m_DocLocker.JobjA, null))
                 {
-                    BritezaFormMessage.Show("您没有针对文档[" + (new BritezaObjectRef()).GetLabel()
+                    BritezaFormMessage.Show("您没有针对文档[" + (new BritezaObjectRef(m_DocLocker.JobjA)).GetLabel()
                             + "]出入库的权限，不允许入库！", emMessageType.MessageWarning);
                     return false;
                 }
@@ -429,7 +429,7 @@ namespace Briteza.Pdm.Addin.Creo
                 bItr = false;
                 if (!RightObj3DDocumentHelper.Documentation.CheckCheckOutInRev(m_DocLocker.JobjA, null))
                 {
-                    _strErr = "您没有针对文档[" + (new BritezaObjectRef()).GetLabel()
+                    _strErr = "您没有针对文档[" + (new BritezaObjectRef(m_DocLocker.JobjA)).GetLabel()
                             + "]出入库的权限，不允许取消升版出库！";
                     return false;
                 }
@@ -438,7 +438,7 @@ namespace Briteza.Pdm.Addin.Creo
             {
                 if (!RightObj3DDocumentHelper.Documentation.CheckCheckOutIn(m_DocLocker.JobjA, null))
                 {
-                    _strErr = "您没有针对文档[" + (new BritezaObjectRef()).GetLabel()
+                    _strErr = "您没有针对文档[" + (new BritezaObjectRef(m_DocLocker.JobjA)).GetLabel()
                             + "]出入库的权限，不允许取消出库！";
                     return false;
                 }

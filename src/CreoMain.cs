@@ -124,7 +124,7 @@ namespace Briteza.Pdm.Addin.Creo
                 }
                 
                 //处理进出库的设计......
-                CheckinMgr chkMgr= new CheckinMgr(strFullPath);
+                CheckinMgr chkMgr= new CheckinMgr(strFullPath, null);
                 BritezaObject objDocRev;
                 // A model that is currently checked out goes back in through check-in, and the
                 // command ends here with 1 whether DoCheckin succeeded or not. Only a model that
@@ -138,7 +138,7 @@ namespace Briteza.Pdm.Addin.Creo
                     return 1;
                 }
 
-                SimpleUploadMgr sUpload = new SimpleUploadMgr();
+                SimpleUploadMgr sUpload = new SimpleUploadMgr(null);
                 if (sUpload.DoImport())
                 {
                     BritezaFormMessage.Show("【上传】操作成功", emMessageType.emMsgInfo);
@@ -157,7 +157,7 @@ namespace Briteza.Pdm.Addin.Creo
         {
             try
             { 
-                FormViewPDM fp = new FormViewPDM(emViewMode.ViewModel);
+                FormViewPDM fp = new FormViewPDM(2);
                 if (fp.ShowDialog() != DialogResult.OK)
                 {
                     return 0;
@@ -187,7 +187,7 @@ namespace Briteza.Pdm.Addin.Creo
                     return 0;
                 }
 
-                CheckoutMgr chkMgr = new CheckoutMgr(objDocOver3D);
+                CheckoutMgr chkMgr = new CheckoutMgr(objDocOver3D, null);
                 chkMgr.DoCheckout();
 
                 return 1;
@@ -220,7 +220,7 @@ namespace Briteza.Pdm.Addin.Creo
                     return 1;
                 }
 
-                CheckinMgr chkMgr = new CheckinMgr(strFullPath);
+                CheckinMgr chkMgr = new CheckinMgr(strFullPath, null);
                 BritezaObject objDocRevOver3D;
                 // The cancel runs only when ValidateCheckout confirms the model is checked out.
                 // DoAbortCheckout reports why it failed through strErrorInfo.
@@ -276,7 +276,7 @@ namespace Briteza.Pdm.Addin.Creo
             WaitHelper wh = null;
             try
             {
-                FormViewPDM fp = new FormViewPDM(emViewMode.ViewModel);
+                FormViewPDM fp = new FormViewPDM(2);
                 if (fp.ShowDialog() != DialogResult.OK)
                 {
                     return 0;
@@ -297,7 +297,7 @@ namespace Briteza.Pdm.Addin.Creo
 
                 // The download graph for the selected document supplies the server-side drawing
                 // nodes that the local files are matched against below.
-                BritezaGraph graph = PdmWebDRDocument3DMgr.Document3DGetDocForDownload(objDocOver3D.entity.id);
+                BritezaGraphNode graph = PdmWebDRDocument3DMgr.Document3DGetDocForDownload(objDocOver3D.entity.id);
                
                 // Drawing nodes are picked by a case-sensitive .drw suffix, then grouped by name
                 // ignoring case, keeping the first node of each group. For example, nodes a.drw
@@ -353,7 +353,7 @@ namespace Briteza.Pdm.Addin.Creo
 
                 gnParent.relation = new BritezaLink();
                 gnParent.relation.lType = "PlmFolderHierarchy";
-                gnParent.strategy = 17;
+                gnParent.strategy = (int)emDo_MegerStrategy.Merge;
                 gDrs.roots.Add(gnParent);
 
                 int nFailCount = 0;

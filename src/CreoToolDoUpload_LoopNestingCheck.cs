@@ -8,7 +8,6 @@ using Briteza.Base.CommonDataInfo;
 using Briteza.Base.ObjectRef;
 using Briteza.Base.WebServiceMgr;
 using Briteza.Base.CommonUI;
-using Briteza.Base.WebInvoker.Common;
 using Briteza.Pdm.DataHandler;
 using Briteza.Base.Configuration;
 using Briteza.Base.DataHandler;

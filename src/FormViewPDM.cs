@@ -15,7 +15,6 @@ using Briteza.Base.WebServiceMgr;
 using Briteza.Base.ObjectRef;
 using Briteza.Pdm.Assistant;
 using Briteza.Base.CommonDataInfo;
-using Infragistics.Shared;
 using Infragistics.Win.UltraWinTree;
 using Briteza.Base.SecDevControl;
 

@@ -61,12 +61,12 @@ namespace Briteza.Pdm.Addin.Creo
                         }
                     }
 
-                    curChildNode.strategy = 17;
+                    curChildNode.strategy = (int)emDo_MegerStrategy.Merge;
                     string strName = FileHelper.GetFileRealName(curChildNode.entity.GetPropVal("*fullpath*"));
                     curChildNode.entity.type = "Pdm3DDocumentRev";
                     curChildNode.entity.SetPropVal("name", strName);
 
-                    if (FileHelper.GetFileType(curChildNode.entity.GetPropVal("*fullpath*")) != emBritezaFileType.DRW)
+                    if (FileHelper.GetFileType(curChildNode.entity.GetPropVal("*fullpath*")) != emBritezaFileType.CreoNX图纸)
                     {
                         curChildNode.relation.lType = "Pdm3DDocumentRevHierarchy";
                     }

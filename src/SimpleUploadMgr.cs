@@ -72,7 +72,7 @@ namespace Briteza.Pdm.Addin.Creo
         private bool _GenerateUploadSteps()
         {
             // 指定存入的文件夹
-            FormViewPDM frm = new FormViewPDM(FormViewPDM.emLoadMode.Folder_SelectAny);
+            FormViewPDM frm = new FormViewPDM(1);
             if (frm.ShowDialog() != DialogResult.OK)
             {
                 return false;

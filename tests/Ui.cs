@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Briteza.Base.CommonDataInfo;
+using Briteza.Base.Configuration;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Addin.Tests
+{
+    /// <summary>Answers the dialogs that a command opens, as a user would, one answer a dialog in order.</summary>
+    static class Ui
+    {
+        public static readonly string Server = Environment.GetEnvironmentVariable("PDM_SERVER") ?? "localhost:5433";
+        public static readonly string Database = Environment.GetEnvironmentVariable("PDM_TEST_DB") ?? "pdm_test";
+
+        public static string LoginCache
+        {
+            get { return Path.Combine(SinglePathMgr.GetInstance().GetPath_CommCfg(), "CreoTempLoginCfg.jrjcfg"); }
+        }
+
+        /// <summary>Runs the command; each dialog that opens gets the next answer. A dialog with no answer left fails the test.</summary>
+        public static int Run(Func<string, int> command, params Action<Form>[] answers)
+        {
+            var queue = new Queue<Action<Form>>(answers);
+            Form last = null;
+            string unexpected = null;
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
+                if (top == null || top == last)
+                {
+                    return;
+                }
+                last = top;
+                if (queue.Count == 0)
+                {
+                    unexpected = unexpected ?? top.Name + ": " + Text(top);
+                    top.Close();
+                    return;
+                }
+                Action<Form> answer = queue.Dequeue();
+                top.BeginInvoke(answer, top);
+            };
+            timer.Start();
+            try
+            {
+                int result = command("");
+                Assert.True(unexpected == null, "unexpected dialog " + unexpected);
+                Assert.True(queue.Count == 0, queue.Count + " dialogs did not open");
+                return result;
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+        }
+
+        public static T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true).Single();
+        }
+
+        public static string Text(Form frm)
+        {
+            return frm.Name == "BritezaFormMessage" ? Find<Label>(frm, "lblMessage").Text : frm.Text;
+        }
+
+        public static void Click(Form frm, string button)
+        {
+            Find<Button>(frm, button).PerformClick();
+        }
+
+        /// <summary>Fills the login dialog and presses OK.</summary>
+        public static Action<Form> Login(string user, string password)
+        {
+            return frm =>
+            {
+                Assert.Equal("FormLogin", frm.Name);
+                Find<TextBox>(frm, "txtUser").Text = user;
+                Find<TextBox>(frm, "txtPassword").Text = password;
+                Find<TextBox>(frm, "txtServer").Text = Server;
+                Find<TextBox>(frm, "txtFolder").Text = Database;
+                Click(frm, "btnOK");
+            };
+        }
+
+        /// <summary>Answers a message that contains the text with the button (btnOK, btnYes, btnNo).</summary>
+        public static Action<Form> Message(string contains, string button = "btnOK")
+        {
+            return frm =>
+            {
+                Assert.Contains(contains, Text(frm));
+                Click(frm, button);
+            };
+        }
+
+        public static Action<Form> Press(string formName, string button)
+        {
+            return frm =>
+            {
+                Assert.Equal(formName, frm.Name);
+                Click(frm, button);
+            };
+        }
+
+        public static void SignedIn(string user)
+        {
+            Assert.Equal(1, Run(Briteza.Pdm.Addin.Creo.CreoMain.Login, Login(user, user)));
+            Assert.Equal(user, BritezaBaseLoginInfo.m_strUser);
+        }
+    }
+}
