@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Briteza.Base.CommonDataInfo;
 using Briteza.Base.Configuration;
@@ -106,6 +107,43 @@ namespace Addin.Tests
                 Assert.Equal(formName, frm.Name);
                 Click(frm, button);
             };
+        }
+
+        /// <summary>In the PDM browser: selects the tree node of that name and double-clicks it.</summary>
+        public static Action<Form> DoubleClickTreeNode(string name)
+        {
+            return frm =>
+            {
+                TreeView tree = Find<TreeView>(frm, "treeObject");
+                TreeNode node = Nodes(tree.Nodes).First(o => o.Text == name);
+                tree.SelectedNode = node;
+                typeof(TreeView).GetMethod("OnNodeMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(tree, new object[] { new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 2, 0, 0) });
+            };
+        }
+
+        private static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                yield return node;
+                foreach (TreeNode child in Nodes(node.Nodes))
+                {
+                    yield return child;
+                }
+            }
+        }
+
+        /// <summary>Writes model files into a new folder: each a text file of KEY=VALUE lines and @component lines.</summary>
+        public static string Models(params string[] nameAndLines)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "creo-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            for (int i = 0; i < nameAndLines.Length; i += 2)
+            {
+                File.WriteAllText(Path.Combine(dir, nameAndLines[i]), nameAndLines[i + 1].Replace("|", "\n"));
+            }
+            return dir;
         }
 
         public static void SignedIn(string user)

@@ -150,7 +150,7 @@ namespace Briteza.Pdm.BusinessModule
         public int Compare(object x, object y) { return string.Compare(Convert.ToString(x), Convert.ToString(y), StringComparison.CurrentCulture); }
     }
 
-    /// <summary>The PDM browser's left tree: nodes whose Tag is the BritezaGraphNode.</summary>
+    /// <summary>The PDM browser's left tree: nodes whose Tag is the BritezaGraphNode; a node with *ExistSub is filled when expanded.</summary>
     public class FormObjectTree : UserControl
     {
         public delegate BritezaGraph delegateInitData();
@@ -163,9 +163,56 @@ namespace Briteza.Pdm.BusinessModule
         public event delegateQueryDataWithChildren Briteza_EventQueryDataWithChildren;
         public event delegateAction Briteza_EventNodeDoubleClick;
 
+        private readonly TreeView m_tree = new TreeView { Name = "treeObject", Dock = DockStyle.Fill, HideSelection = false };
+        private UltraTreeNode m_nodeSelected;
+
         public FormObjectTree(BritezaUltraTreeSort_PdmPrdTree _sort, string _strCacheKey, bool _bFlag)
         {
             Dock = DockStyle.Fill;
+            Controls.Add(m_tree);
+            m_tree.BeforeExpand += (s, e) =>
+            {
+                var node = (UltraTreeNode)e.Node;
+                if (node.Nodes.Count == 1 && node.Nodes[0].Tag == null && Briteza_EventQueryDataWithChildren != null)
+                {
+                    node.Nodes.Clear();
+                    BritezaGraphNode jnode = Briteza_EventQueryDataWithChildren(node);
+                    _AddNodes(node.Nodes, jnode == null ? new List<BritezaGraphNode>() : jnode.children);
+                }
+            };
+            m_tree.AfterSelect += (s, e) =>
+            {
+                UltraTreeNode old = m_nodeSelected;
+                m_nodeSelected = (UltraTreeNode)e.Node;
+                if (Briteza_EventSelectChange != null) Briteza_EventSelectChange(old, m_nodeSelected);
+            };
+            m_tree.NodeMouseDoubleClick += (s, e) =>
+            {
+                if (Briteza_EventNodeDoubleClick != null) Briteza_EventNodeDoubleClick((UltraTreeNode)e.Node);
+            };
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (Briteza_EventInitData != null)
+            {
+                _AddNodes(m_tree.Nodes, Briteza_EventInitData().roots);
+            }
+        }
+
+        private static void _AddNodes(TreeNodeCollection _nodes, IEnumerable<BritezaGraphNode> _lstJnode)
+        {
+            foreach (BritezaGraphNode jnode in _lstJnode)
+            {
+                var node = new UltraTreeNode(jnode.entity.GetPropVal("name")) { Tag = jnode };
+                _nodes.Add(node);
+                _AddNodes(node.Nodes, jnode.children);
+                if (jnode.children.Count == 0 && jnode.entity.GetBoolPropVal("*ExistSub"))
+                {
+                    node.Nodes.Add(new TreeNode("..."));
+                }
+            }
         }
     }
 
@@ -179,19 +226,49 @@ namespace Briteza.Pdm.BusinessModule
         public event DelegateGetBoolFormParent Briteza_EventReadonly;
         public event delegateObjectHandle Briteza_EventNodeDoubleClick;
 
+        protected BritezaGraphNode m_jnode;
+
         public FormObjectUIBase()
         {
             TopLevel = false;
         }
 
-        public virtual void InitDataBeforeShow(BritezaGraphNode _jnode, object _ctx1, object _ctx2, string _strFlag) { throw new NotImplementedException(); }
+        public virtual void InitDataBeforeShow(BritezaGraphNode _jnode, object _ctx1, object _ctx2, string _strFlag) { m_jnode = _jnode; }
 
-        public virtual void NotifyRefresh_Reload() { throw new NotImplementedException(); }
+        public virtual void NotifyRefresh_Reload() { }
+
+        protected void RaiseNodeDoubleClick(BritezaGraphNode _jnode)
+        {
+            if (Briteza_EventNodeDoubleClick != null) Briteza_EventNodeDoubleClick(_jnode);
+        }
     }
 
-    /// <summary>The 3D documents of a folder.</summary>
+    /// <summary>The 3D documents of a folder, with name, life state and revision.</summary>
     public class FormObjectUI3DDocList : FormObjectUIBase
     {
+        private readonly ListView m_list = new ListView { Name = "lstDocument", Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false };
+
+        public FormObjectUI3DDocList()
+        {
+            m_list.Columns.Add("名称", 200);
+            m_list.Columns.Add("状态", 80);
+            m_list.Columns.Add("版本", 60);
+            m_list.DoubleClick += (s, e) =>
+            {
+                if (m_list.SelectedItems.Count == 1) RaiseNodeDoubleClick((BritezaGraphNode)m_list.SelectedItems[0].Tag);
+            };
+            Controls.Add(m_list);
+        }
+
+        public override void NotifyRefresh_Reload()
+        {
+            m_list.Items.Clear();
+            foreach (BritezaGraphNode jnode in Briteza.Base.WebServiceMgr.PdmStore.Related(m_jnode.entity, "PdmFolder3DDocument", false))
+            {
+                var item = new ListViewItem(new[] { jnode.entity.GetPropVal("name"), jnode.entity.GetPropVal("lifestate"), jnode.entity.GetPropVal("revno") }) { Tag = jnode };
+                m_list.Items.Add(item);
+            }
+        }
     }
 }
 

@@ -6,6 +6,8 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Briteza.Base.WebServiceMgr;
 using Briteza.Base.FormsEx;
 using Briteza.Base.FunctionAssistant;
 using Briteza.Base.Object;
@@ -25,24 +27,72 @@ namespace Briteza.Pdm.WebServiceMgr
 
     public delegate void Delegate_Document3DCancelCheckout(List<BritezaObject> _lstDoc);
 
+    /// <summary>The browser's queries: children through the link types, each with the counts of what is below it.</summary>
+    internal static class BrowserQuery
+    {
+        private static readonly Dictionary<string, string[]> s_subLinks = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "PdmFolder", new[] { "PdmFolderHierarchy" } },
+            { "PlmProductClassification", new[] { "PlmProductClsHierarchy", "PlmProductClsProduct" } },
+            { "PlmProduct", new[] { "PlmProductPart", "PlmProductFolder" } },
+            { "PlmPart", new[] { "PlmPartHierarchy" } },
+        };
+
+        private static readonly Dictionary<string, string> s_countProps = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "PdmFolder", "*SubFolderCount" }, { "PlmProductClassification", "*SubPrdClsCount" }, { "PlmProduct", "*SubProductCount" }, { "PlmPart", "*SubPartCount" },
+        };
+
+        /// <summary>The children of the object; for id 0, the objects of that class that nothing holds.</summary>
+        public static IList<BritezaGraphNode> Children(string _strType, long _id)
+        {
+            IList<BritezaGraphNode> lst;
+            if (_id == 0)
+            {
+                string strLink = PdmDb.TableOf(s_subLinks[_strType][0]);
+                lst = PdmDb.Query("select objid from " + PdmDb.TableOf(_strType) + " where objid not in (select b_objid from " + strLink
+                        + " where lower(b_classtype) = lower(@p0)) order by objid", _strType)
+                    .Select(o => new BritezaGraphNode { entity = PdmStore.Load(_strType, o.GetLongPropVal("objid")), relation = new BritezaLink() })
+                    .ToList();
+            }
+            else
+            {
+                var jobj = new BritezaObject(_id, _strType);
+                lst = s_subLinks[_strType].SelectMany(o => PdmStore.Related(jobj, o, false)).ToList();
+            }
+            foreach (var node in lst.Where(o => s_subLinks.ContainsKey(o.entity.type)))
+            {
+                foreach (var sub in s_subLinks[node.entity.type].SelectMany(o => PdmStore.Related(node.entity, o, false)).GroupBy(o => o.entity.type))
+                {
+                    string strProp;
+                    if (s_countProps.TryGetValue(sub.Key, out strProp))
+                    {
+                        node.entity.SetPropVal(strProp, sub.Count().ToString());
+                    }
+                }
+            }
+            return lst;
+        }
+    }
+
     public static class PdmWebDRFolderMgr
     {
-        public static IList<BritezaGraphNode> FolderGetSubFolder(long _id) { throw new NotImplementedException(); }
+        public static IList<BritezaGraphNode> FolderGetSubFolder(long _id) { return BrowserQuery.Children("PdmFolder", _id); }
     }
 
     public static class PdmWebDRProductClsMgr
     {
-        public static IList<BritezaGraphNode> ProductClsGetSubProductClsAndProduct(long _id) { throw new NotImplementedException(); }
+        public static IList<BritezaGraphNode> ProductClsGetSubProductClsAndProduct(long _id) { return BrowserQuery.Children("PlmProductClassification", _id); }
     }
 
     public static class PdmWebDRProductMgr
     {
-        public static IList<BritezaGraphNode> ProductGetSubPartAndFolder(long _id) { throw new NotImplementedException(); }
+        public static IList<BritezaGraphNode> ProductGetSubPartAndFolder(long _id) { return BrowserQuery.Children("PlmProduct", _id); }
     }
 
     public static class PdmWebDRPartMgr
     {
-        public static IList<BritezaGraphNode> PartGetSubPart(long _id, long _sn) { throw new NotImplementedException(); }
+        public static IList<BritezaGraphNode> PartGetSubPart(long _id, long _sn) { return BrowserQuery.Children("PlmPart", _id); }
     }
 
     public static class PdmWebDRDocument3DMgr

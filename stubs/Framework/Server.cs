@@ -208,15 +208,52 @@ namespace Briteza.Base.WebServiceMgr
 
         public WebQueryMgr(object _ctx) { }
 
-        public BritezaGraph QueryObjectGraph(object _ctx, BritezaObject _jobj, IList<string> _lstRelTypes, object _filter, bool _bRecursive) { throw new NotImplementedException(); }
+        private static BritezaGraphNode _Tree(BritezaObject _jobj, IList<string> _lstRelTypes, bool _bRecursive, bool _bReverse, HashSet<string> _hsPath)
+        {
+            var node = new BritezaGraphNode { entity = PdmStore.Load(_jobj.type, _jobj.id) ?? new BritezaObject(_jobj) };
+            foreach (var child in _lstRelTypes.SelectMany(o => PdmStore.Related(node.entity, o, _bReverse)))
+            {
+                node.AddChildNode(child);
+                if (_bRecursive && _hsPath.Add(child.entity.GetKeyString()))
+                {
+                    child.children.AddRange(_Tree(child.entity, _lstRelTypes, true, _bReverse, _hsPath).children);
+                    child.RecurseSetParent();
+                    _hsPath.Remove(child.entity.GetKeyString());
+                }
+            }
+            return node;
+        }
 
-        public BritezaGraph ReverseQueryObjectGraph(object _ctx, BritezaObject _jobj, IList<string> _lstRelTypes, object _filter, bool _bRecursive) { throw new NotImplementedException(); }
+        /// <summary>Root: the object; children: what it links to through those types, all levels down when recursive.</summary>
+        public BritezaGraph QueryObjectGraph(object _ctx, BritezaObject _jobj, IList<string> _lstRelTypes, object _filter, bool _bRecursive)
+        {
+            return QueryObjectsGraph(_ctx, new List<BritezaObject> { _jobj }, _lstRelTypes, _filter, _bRecursive);
+        }
 
-        public BritezaGraph QueryObjectsGraph(object _ctx, IList<BritezaObject> _lstObj, IList<string> _lstRelTypes, object _filter, bool _bRecursive) { throw new NotImplementedException(); }
+        /// <summary>Root: the object; children: what links to it through those types.</summary>
+        public BritezaGraph ReverseQueryObjectGraph(object _ctx, BritezaObject _jobj, IList<string> _lstRelTypes, object _filter, bool _bRecursive)
+        {
+            var graph = new BritezaGraph();
+            graph.roots.Add(_Tree(_jobj, _lstRelTypes, _bRecursive, true, new HashSet<string> { _jobj.GetKeyString() }));
+            return graph;
+        }
 
-        public IList<BritezaGraphNode> QueryRelatedGraphNode(object _ctx, BritezaObject _jobj, string _strRelType, object _filter = null, object _sort = null, bool _bReverse = false) { throw new NotImplementedException(); }
+        public BritezaGraph QueryObjectsGraph(object _ctx, IList<BritezaObject> _lstObj, IList<string> _lstRelTypes, object _filter, bool _bRecursive)
+        {
+            var graph = new BritezaGraph();
+            graph.roots.AddRange(_lstObj.Select(o => _Tree(o, _lstRelTypes, _bRecursive, false, new HashSet<string> { o.GetKeyString() })));
+            return graph;
+        }
 
-        public IList<BritezaObject> MultiLoad(IList<BritezaObject> _lstObj) { throw new NotImplementedException(); }
+        public IList<BritezaGraphNode> QueryRelatedGraphNode(object _ctx, BritezaObject _jobj, string _strRelType, object _filter = null, object _sort = null, bool _bReverse = false)
+        {
+            return PdmStore.Related(_jobj, _strRelType, _bReverse);
+        }
+
+        public IList<BritezaObject> MultiLoad(IList<BritezaObject> _lstObj)
+        {
+            return _lstObj.Select(o => PdmStore.Load(o.type, o.id)).Where(o => o != null).ToList();
+        }
     }
 
     public class WebPersistenceMgr
@@ -225,6 +262,27 @@ namespace Briteza.Base.WebServiceMgr
 
         public WebPersistenceMgr(object _ctx) { }
 
-        public BritezaGraph BatchDo(object _ctx, BritezaGraph _jgraph, bool _bTransaction) { throw new NotImplementedException(); }
+        /// <summary>Stores the graph: new objects get ids, known ones are updated, each child's relation becomes a link from its parent.</summary>
+        public BritezaGraph BatchDo(object _ctx, BritezaGraph _jgraph, bool _bTransaction)
+        {
+            foreach (var root in _jgraph.roots)
+            {
+                _Save(root);
+            }
+            return _jgraph;
+        }
+
+        private static void _Save(BritezaGraphNode _jnode)
+        {
+            PdmStore.Save(_jnode.entity);
+            foreach (var child in _jnode.children)
+            {
+                _Save(child);
+                if (child.relation != null && !string.IsNullOrEmpty(child.relation.lType))
+                {
+                    PdmStore.SaveLink(child.relation.lType, _jnode.entity, child.entity, child.relation);
+                }
+            }
+        }
     }
 }

@@ -4,9 +4,13 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Briteza.Base.DataHandler;
 using Briteza.Base.FormsEx;
 using Briteza.Base.Object;
+using Briteza.Base.WebServiceMgr;
+using Newtonsoft.Json;
 
 namespace Briteza.Base.CommonUI
 {
@@ -72,11 +76,56 @@ namespace Briteza.Pdm.DataHandler
 {
     using Briteza.Base.CommonUI;
 
+    /// <summary>Stores each document's file on the server and sets its md5.</summary>
     public class DoUpload_Upload : BaseStepDoUpload
     {
         public DoUpload_Upload(string _strDocType, BritezaForm _frm) : base(_frm, "", _strDocType, null, null, "", "") { }
 
-        protected override BritezaGraph _DoExecute(BritezaGraph _jgraph, WaitHelper _wait) { throw new NotImplementedException(); }
+        protected override BritezaGraph _DoExecute(BritezaGraph _jgraph, WaitHelper _wait)
+        {
+            foreach (BritezaObject jobj in _jgraph.GetNodesByClass(m_strDocType).Select(o => o.entity).Distinct())
+            {
+                string strPath = jobj.GetPropVal("*fullpath*");
+                if (!File.Exists(strPath))
+                {
+                    continue;
+                }
+                _wait.ResetMsg1("上传[" + jobj.GetPropVal("name") + "]");
+                string strMd5 = CommonFunction.GetMD5HashFromFile(strPath);
+                jobj.SetPropVal("*fileid*", PdmDb.Query("insert into Sys_File (name, md5, content) values (@p0, @p1, @p2) returning objid",
+                    jobj.GetPropVal("name"), strMd5, File.ReadAllBytes(strPath))[0].GetPropVal("objid"));
+                jobj.SetPropVal("md5", strMd5);
+            }
+            return _jgraph;
+        }
+    }
+
+    /// <summary>Matches the structure's documents to the stored ones by name: a stored document is linked, not created twice.</summary>
+    public class DoUpload_MegerStrategy : BaseStepDoUpload
+    {
+        public DoUpload_MegerStrategy(BritezaForm _frm, string _strFolderType, string _strDocType) : base(_frm, _strFolderType, _strDocType, null, null, "", "") { }
+
+        protected override BritezaGraph _DoExecute(BritezaGraph _jgraph, WaitHelper _wait)
+        {
+            var dicBatch = new Dictionary<string, BritezaObject>(StringComparer.OrdinalIgnoreCase);
+            foreach (BritezaGraphNode jnode in _jgraph.GetNodesByClass(m_strDocType))
+            {
+                string strName = jnode.entity.GetPropVal("name");
+                BritezaObject jobjSame;
+                if (dicBatch.TryGetValue(strName, out jobjSame))
+                {
+                    jnode.entity = jobjSame;
+                    continue;
+                }
+                dicBatch[strName] = jnode.entity;
+                BritezaObject jobjStored = jnode.entity.id == 0 ? PdmStore.Find(m_strDocType, "name", strName).FirstOrDefault() : null;
+                if (jobjStored != null)
+                {
+                    jnode.entity.id = jobjStored.id;
+                }
+            }
+            return _jgraph;
+        }
     }
 
     public class Factory_Upload_MegerStrategy
@@ -90,28 +139,32 @@ namespace Briteza.Pdm.DataHandler
             m_strDocType = _strDocType;
         }
 
-        public IStepDoUpload GetDoUpload_MegerStrategy() { throw new NotImplementedException(); }
+        public IStepDoUpload GetDoUpload_MegerStrategy() { return new DoUpload_MegerStrategy(null, m_strFolderType, m_strDocType); }
     }
 
-    public class DoCheckin_MegerStrategy_FolderDocument3D : BaseStepDoUpload
+    public class DoCheckin_MegerStrategy_FolderDocument3D : DoUpload_MegerStrategy
     {
-        public DoCheckin_MegerStrategy_FolderDocument3D(BritezaForm _frm) : base(_frm, "PdmFolder", "Pdm3DDocumentRev", null, null, "", "") { }
-
-        protected override BritezaGraph _DoExecute(BritezaGraph _jgraph, WaitHelper _wait) { throw new NotImplementedException(); }
+        public DoCheckin_MegerStrategy_FolderDocument3D(BritezaForm _frm) : base(_frm, "PdmFolder", "Pdm3DDocumentRev") { }
     }
 
-    public class DoCheckin_MegerStrategy_PartDocument3D : BaseStepDoUpload
+    public class DoCheckin_MegerStrategy_PartDocument3D : DoUpload_MegerStrategy
     {
-        public DoCheckin_MegerStrategy_PartDocument3D(BritezaForm _frm) : base(_frm, "PlmPart", "Pdm3DDocumentRev", null, null, "", "") { }
-
-        protected override BritezaGraph _DoExecute(BritezaGraph _jgraph, WaitHelper _wait) { throw new NotImplementedException(); }
+        public DoCheckin_MegerStrategy_PartDocument3D(BritezaForm _frm) : base(_frm, "PlmPart", "Pdm3DDocumentRev") { }
     }
 
+    /// <summary>Removes the new documents whose file was not uploaded.</summary>
     public class DoUpload_RemoveNotUploadDoc : BaseStepDoUpload
     {
         public DoUpload_RemoveNotUploadDoc(string _strDocType, BritezaForm _frm) : base(_frm, "", _strDocType, null, null, "", "") { }
 
-        protected override BritezaGraph _DoExecute(BritezaGraph _jgraph, WaitHelper _wait) { throw new NotImplementedException(); }
+        protected override BritezaGraph _DoExecute(BritezaGraph _jgraph, WaitHelper _wait)
+        {
+            foreach (BritezaGraphNode jnode in _jgraph.GetAllNodes())
+            {
+                jnode.children.RemoveAll(o => o.entity.type == m_strDocType && o.entity.id == 0 && string.IsNullOrEmpty(o.entity.GetPropVal("md5")));
+            }
+            return _jgraph;
+        }
     }
 }
 
@@ -138,7 +191,21 @@ namespace Briteza.Base.Configuration
 
     public class SingleImportDocCfg
     {
-        public ImportDocCfg GetImportDocCfg(string _strName) { throw new NotImplementedException(); }
+        public ImportDocCfg GetImportDocCfg(string _strName)
+        {
+            ImportDocCfg cfg;
+            return ConfigFile.Read<Dictionary<string, ImportDocCfg>>("ImportDocCfg.json").TryGetValue(_strName, out cfg) ? cfg : null;
+        }
+    }
+
+    /// <summary>The configs in the Config folder beside the framework.</summary>
+    public static class ConfigFile
+    {
+        public static T Read<T>(string _strName)
+        {
+            string strPath = Path.Combine(Path.GetDirectoryName(typeof(ConfigFile).Assembly.Location), "Config", _strName);
+            return JsonConvert.DeserializeObject<T>(File.ReadAllText(strPath));
+        }
     }
 }
 
@@ -150,7 +217,14 @@ namespace Briteza.Pdm.Configuration
 
         public static SingleFileExtractCfg GetInstance() { return s_instance; }
 
-        public List<BritezaObject> GetExtractCfg(string _strExt, string _strClass) { throw new NotImplementedException(); }
+        /// <summary>Which CAD parameter (source) becomes which document property (target), for files of that extension.</summary>
+        public List<BritezaObject> GetExtractCfg(string _strExt, string _strClass)
+        {
+            return Base.Configuration.ConfigFile.Read<List<Dictionary<string, string>>>("FileExtractCfg.json")
+                .Where(o => o["ext"].Equals(_strExt, StringComparison.OrdinalIgnoreCase) && o["class"] == _strClass)
+                .Select(o => { var jobj = new BritezaObject(); jobj.AppendProp(o, true); return jobj; })
+                .ToList();
+        }
     }
 }
 
@@ -158,6 +232,31 @@ namespace Briteza.Integration.Assistant
 {
     public class ExtractInfoHelper
     {
-        public BritezaGraphNode ConvertFileInfo2ExtractInfo(BritezaGraphNode _jnode, IList<BritezaObject> _lstCfg) { throw new NotImplementedException(); }
+        /// <summary>A tree of the same shape whose nodes carry the file's path and the configured properties of its CAD parameters.</summary>
+        public BritezaGraphNode ConvertFileInfo2ExtractInfo(BritezaGraphNode _jnode, IList<BritezaObject> _lstCfg)
+        {
+            string strPath = _jnode.entity.GetPropVal("*fullpath*");
+            var jnodeExtract = new BritezaGraphNode
+            {
+                entity = new BritezaObject(0, _jnode.entity.type),
+                relation = _jnode.relation == null ? new BritezaLink() : new BritezaLink(_jnode.relation),
+                strategy = _jnode.strategy,
+            };
+            jnodeExtract.entity.SetPropVal("*fullpath*", strPath);
+            jnodeExtract.entity.SetPropVal("fullpath", strPath);
+            string strExt = Path.GetExtension(FileHelper.GetFileRealName(strPath));
+            foreach (BritezaObject cfg in _lstCfg.Where(o => o.GetPropVal("ext").Equals(strExt, StringComparison.OrdinalIgnoreCase)))
+            {
+                if (_jnode.entity.IsPropDefine(cfg.GetPropVal("source")))
+                {
+                    jnodeExtract.entity.SetPropVal(cfg.GetPropVal("target"), _jnode.entity.GetPropVal(cfg.GetPropVal("source")));
+                }
+            }
+            foreach (BritezaGraphNode jnodeChild in _jnode.children)
+            {
+                jnodeExtract.AddChildNode(ConvertFileInfo2ExtractInfo(jnodeChild, _lstCfg));
+            }
+            return jnodeExtract;
+        }
     }
 }
