@@ -45,7 +45,18 @@ namespace Addin.Tests
                     return;
                 }
                 Action<Form> answer = queue.Dequeue();
-                top.BeginInvoke(answer, top);
+                top.BeginInvoke((Action)(() =>
+                {
+                    try
+                    {
+                        answer(top);
+                    }
+                    catch (Exception ex)
+                    {
+                        unexpected = unexpected ?? top.Name + ": " + Text(top) + ": " + ex.Message;
+                        top.Close();
+                    }
+                }));
             };
             timer.Start();
             try

@@ -43,5 +43,46 @@ namespace Addin.Tests
             var file = Db.Rows("select f.md5, f.content from Pdm_3DDocumentRevItr ri join Pdm_3DDocumentItrFile fi on fi.a_objid = ri.b_objid join Sys_File f on f.objid = fi.b_objid where ri.a_objid = @p0", asm.GetLongPropVal("objid")).Single();
             Assert.Equal(CommonFunction.GetMD5HashFromFile(Path.Combine(dir, "up1.asm")), file.GetPropVal("md5"));
         }
+    
+        [Fact]
+        public void Import2Pdm_adds_the_models_of_the_folder_that_the_structure_leaves_out()
+        {
+            string dir = Ui.Models("at.asm", "DOC_CODE=AT-A", "atx.prt", "DOC_CODE=AT-X");
+
+            Assert.Equal(1, Import(Path.Combine(dir, "at.asm"), PickFolder("结构件").Concat(new[] { Ui.Message("【上传】操作成功") }).ToArray()));
+
+            Assert.Equal(new[] { "at.asm", "atx.prt" }, Db.Rows("select d.name from Pdm_Folder3DDocument l join Pdm_Folder f on f.objid = l.a_objid join Pdm_3DDocumentRev d on d.objid = l.b_objid where f.name = '结构件' and d.name like 'at%' order by d.name").Select(o => o.GetPropVal("name")));
+        }
+
+        [Theory]
+        [InlineData("lp", "DOC_CODE=LP-A|@lpb.asm", "DOC_CODE=LP-B|@lp.asm", "循环嵌套")]
+        [InlineData("dup", "DOC_CODE=DUP|@dupb.asm", "DOC_CODE=DUP", "在不同文件中存在重复")]
+        public void Import2Pdm_stops_on_a_rule_of_the_steps(string name, string asm, string sub, string message)
+        {
+            string dir = Ui.Models(name + ".asm", asm, name + "b.asm", sub);
+
+            Assert.Equal(-1, Import(Path.Combine(dir, name + ".asm"), PickFolder("设计文档").Concat(new[] { Ui.Message(message) }).ToArray()));
+
+            Assert.Empty(Db.Rows("select name from Pdm_3DDocumentRev where name = @p0", name + ".asm"));
+        }
+
+        [Fact]
+        public void Import2Pdm_stops_on_a_matching_value_that_the_pdm_holds_under_another_name()
+        {
+            Db.Rows("insert into Pdm_3DDocumentRev (classtype, name, doccode) values ('Pdm3DDocumentRev', 'held.prt', 'HELD') returning objid");
+            string dir = Ui.Models("nw.prt", "DOC_CODE=HELD");
+
+            Assert.Equal(-1, Import(Path.Combine(dir, "nw.prt"), PickFolder("设计文档").Concat(new[] { Ui.Message("在本批次文件与系统中文件中存在冲突") }).ToArray()));
+        }
+
+        [Fact]
+        public void Import2Pdm_ends_when_no_folder_is_picked()
+        {
+            string dir = Ui.Models("nf.prt", "DOC_CODE=NF");
+
+            Assert.Equal(1, Import(Path.Combine(dir, "nf.prt"), frm => frm.Close()));
+
+            Assert.Empty(Db.Rows("select name from Pdm_3DDocumentRev where name = 'nf.prt'"));
+        }
     }
 }

@@ -107,7 +107,7 @@ static void put_node(buf_t *b, const char *path, int depth)
     char *save = NULL;
     for (char *line = text ? strtok_r(text, "\r\n", &save) : NULL; line; line = strtok_r(NULL, "\r\n", &save)) {
         char *eq = strchr(line, '=');
-        if (line[0] == '@' && depth < 32) {
+        if (line[0] == '@' && depth < 16) {
             char child[4096];
             const char *slash = strrchr(path, '/');
             snprintf(child, sizeof child, "%.*s%s", slash ? (int)(slash - path + 1) : 0, path, line + 1);
