@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Briteza.Base.CommonDataInfo;
 using Briteza.Base.Configuration;
+using Briteza.Pdm.Addin.Creo;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -157,9 +158,46 @@ namespace Addin.Tests
             return dir;
         }
 
+        /// <summary>Opens the model in the host and runs Import2Pdm, saving it first.</summary>
+        public static int Import(string model, params Action<Form>[] answers)
+        {
+            ToolkitHelper.OpenModel(model);
+            return Run(CreoMain.Import2Pdm, new[] { Message("需要先保存文件", "btnYes") }.Concat(answers).ToArray());
+        }
+
+        public static Action<Form>[] PickFolder(string folder)
+        {
+            return new[] { DoubleClickTreeNode(folder), Message("是否选择当前文件夹", "btnYes") };
+        }
+
+        /// <summary>Writes the models and uploads them into the folder 设计文档; the folder of the files.</summary>
+        public static string Uploaded(params string[] nameAndLines)
+        {
+            string dir = Models(nameAndLines);
+            Assert.Equal(1, Import(Path.Combine(dir, nameAndLines[0]), PickFolder("设计文档").Concat(new[] { Message("【上传】操作成功") }).ToArray()));
+            return dir;
+        }
+
+        /// <summary>In the PDM browser's document mode: selects the folder, double-clicks the document and confirms.</summary>
+        public static Action<Form>[] PickDocument(string folder, string document)
+        {
+            return new Action<Form>[]
+            {
+                frm =>
+                {
+                    TreeView tree = Find<TreeView>(frm, "treeObject");
+                    tree.SelectedNode = Nodes(tree.Nodes).First(o => o.Text == folder);
+                    ListView list = Find<ListView>(frm, "lstDocument");
+                    list.Items.Cast<ListViewItem>().First(o => o.Text == document).Selected = true;
+                    typeof(ListView).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { EventArgs.Empty });
+                },
+                Message("是否选择当前文档", "btnYes"),
+            };
+        }
+
         public static void SignedIn(string user)
         {
-            Assert.Equal(1, Run(Briteza.Pdm.Addin.Creo.CreoMain.Login, Login(user, user)));
+            Assert.Equal(1, Run(CreoMain.Login, Login(user, user)));
             Assert.Equal(user, BritezaBaseLoginInfo.m_strUser);
         }
     }

@@ -14,24 +14,13 @@ namespace Addin.Tests
             Ui.SignedIn("designer");
         }
 
-        private static int Import(string model, params System.Action<System.Windows.Forms.Form>[] answers)
-        {
-            ToolkitHelper.OpenModel(model);
-            return Ui.Run(CreoMain.Import2Pdm, new[] { Ui.Message("需要先保存文件", "btnYes") }.Concat(answers).ToArray());
-        }
-
-        private static System.Action<System.Windows.Forms.Form>[] PickFolder(string folder)
-        {
-            return new[] { Ui.DoubleClickTreeNode(folder), Ui.Message("是否选择当前文件夹", "btnYes") };
-        }
-
         [Fact]
         public void Import2Pdm_uploads_an_assembly_with_its_part_and_drawing_into_the_picked_folder()
         {
             string dir = Ui.Models("up1.asm", "DOC_CODE=UP1-A|DESCRIPTION=总装|@up1b.prt|@up1.drw",
                 "up1b.prt", "DOC_CODE=UP1-B|MATERIAL=steel", "up1.drw", "DESCRIPTION=总图");
 
-            Assert.Equal(1, Import(Path.Combine(dir, "up1.asm"), PickFolder("设计文档").Concat(new[] { Ui.Message("【上传】操作成功") }).ToArray()));
+            Assert.Equal(1, Ui.Import(Path.Combine(dir, "up1.asm"), Ui.PickFolder("设计文档").Concat(new[] { Ui.Message("【上传】操作成功") }).ToArray()));
 
             var asm = Db.Doc("up1.asm");
             Assert.Equal("0", asm.GetPropVal("lifestate"));
@@ -49,7 +38,7 @@ namespace Addin.Tests
         {
             string dir = Ui.Models("at.asm", "DOC_CODE=AT-A", "atx.prt", "DOC_CODE=AT-X");
 
-            Assert.Equal(1, Import(Path.Combine(dir, "at.asm"), PickFolder("结构件").Concat(new[] { Ui.Message("【上传】操作成功") }).ToArray()));
+            Assert.Equal(1, Ui.Import(Path.Combine(dir, "at.asm"), Ui.PickFolder("结构件").Concat(new[] { Ui.Message("【上传】操作成功") }).ToArray()));
 
             Assert.Equal(new[] { "at.asm", "atx.prt" }, Db.Rows("select d.name from Pdm_Folder3DDocument l join Pdm_Folder f on f.objid = l.a_objid join Pdm_3DDocumentRev d on d.objid = l.b_objid where f.name = '结构件' and d.name like 'at%' order by d.name").Select(o => o.GetPropVal("name")));
         }
@@ -61,7 +50,7 @@ namespace Addin.Tests
         {
             string dir = Ui.Models(name + ".asm", asm, name + "b.asm", sub);
 
-            Assert.Equal(-1, Import(Path.Combine(dir, name + ".asm"), PickFolder("设计文档").Concat(new[] { Ui.Message(message) }).ToArray()));
+            Assert.Equal(-1, Ui.Import(Path.Combine(dir, name + ".asm"), Ui.PickFolder("设计文档").Concat(new[] { Ui.Message(message) }).ToArray()));
 
             Assert.Empty(Db.Rows("select name from Pdm_3DDocumentRev where name = @p0", name + ".asm"));
         }
@@ -72,7 +61,7 @@ namespace Addin.Tests
             Db.Rows("insert into Pdm_3DDocumentRev (classtype, name, doccode) values ('Pdm3DDocumentRev', 'held.prt', 'HELD') returning objid");
             string dir = Ui.Models("nw.prt", "DOC_CODE=HELD");
 
-            Assert.Equal(-1, Import(Path.Combine(dir, "nw.prt"), PickFolder("设计文档").Concat(new[] { Ui.Message("在本批次文件与系统中文件中存在冲突") }).ToArray()));
+            Assert.Equal(-1, Ui.Import(Path.Combine(dir, "nw.prt"), Ui.PickFolder("设计文档").Concat(new[] { Ui.Message("在本批次文件与系统中文件中存在冲突") }).ToArray()));
         }
 
         [Fact]
@@ -80,7 +69,7 @@ namespace Addin.Tests
         {
             string dir = Ui.Models("nf.prt", "DOC_CODE=NF");
 
-            Assert.Equal(1, Import(Path.Combine(dir, "nf.prt"), frm => frm.Close()));
+            Assert.Equal(1, Ui.Import(Path.Combine(dir, "nf.prt"), frm => frm.Close()));
 
             Assert.Empty(Db.Rows("select name from Pdm_3DDocumentRev where name = 'nf.prt'"));
         }

@@ -8,9 +8,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Briteza.Base.FormsEx;
 using Briteza.Base.Object;
+using Briteza.Base.SecDevControl;
 using Briteza.Pdm.WebServiceMgr;
 using Infragistics.Win.UltraWinTree;
 
@@ -291,9 +293,16 @@ namespace Briteza.Pdm.BusinessModule.FormProductMainTree
 
 namespace Briteza.Pdm.CommonUI
 {
+    /// <summary>The documents to check out, the target folder, a reason and what to do after the checkout.</summary>
     public class FormCheckOut3DDocumentRev : BritezaForm
     {
         public enum emCheckOperate { CheckoutNotDownload, Download, NotSetReadonlyAndOpenFile }
+
+        private readonly List<BritezaGraphNode> m_lstDoc;
+        private readonly DelegateValidateChickout m_validate;
+        private readonly TextBox txtPath = new TextBox { Name = "txtPath", Width = 300 };
+        private readonly TextBox txtReason = new TextBox { Name = "txtReason", Width = 300 };
+        private readonly ComboBox cboOperate = new ComboBox { Name = "cboOperate", DropDownStyle = ComboBoxStyle.DropDownList, Width = 300 };
 
         public List<BritezaGraphNode> LstDocCheckOut { get; private set; }
 
@@ -301,7 +310,47 @@ namespace Briteza.Pdm.CommonUI
 
         public FormCheckOut3DDocumentRev(BritezaGraphNode _jnodeParent, List<BritezaGraphNode> _lstDoc, DelegateValidateChickout _validate)
         {
-            throw new NotImplementedException();
+            m_lstDoc = _lstDoc;
+            m_validate = _validate;
+            LstDocCheckOut = new List<BritezaGraphNode>();
+            Name = "FormCheckOut3DDocumentRev";
+            Text = "出库";
+            Size = new Size(460, 300);
+            StartPosition = FormStartPosition.CenterScreen;
+            cboOperate.Items.AddRange(new object[] { "出库不下载", "出库并下载", "出库下载并打开" });
+            cboOperate.SelectedIndex = 2;
+            var lst = new ListBox { Name = "lstDoc", Width = 300, Height = 80 };
+            lst.Items.AddRange(_lstDoc.Select(o => (object)o.entity.GetPropVal("name")).ToArray());
+            var btnOK = new BritezaButton { Name = "btnOK", Text = "确定" };
+            btnOK.Click += btnOK_Click;
+            var panel = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown };
+            panel.Controls.AddRange(new Control[] { lst, new Label { Text = "出库路径" }, txtPath, new Label { Text = "出库原因" }, txtReason, cboOperate, btnOK,
+                new BritezaButton { Name = "btnCancel", Text = "取消", DialogResult = DialogResult.Cancel } });
+            Controls.Add(panel);
+        }
+
+        private void btnOK_Click(object sender, EventArgs e)
+        {
+            if (string.IsNullOrWhiteSpace(txtPath.Text))
+            {
+                BritezaFormMessage.Show(this, "请选择出库路径！", emMessageType.Warning);
+                return;
+            }
+            foreach (BritezaGraphNode jnode in m_lstDoc)
+            {
+                string strErr = m_validate(jnode.entity);
+                if (!string.IsNullOrEmpty(strErr))
+                {
+                    BritezaFormMessage.Show(this, strErr, emMessageType.Warning);
+                    return;
+                }
+                jnode.entity.SetPropVal("*CheckoutPathFile*", txtPath.Text);
+                jnode.entity.SetPropVal("*CheckoutReason*", txtReason.Text);
+            }
+            LstDocCheckOut = m_lstDoc;
+            CheckOperate = (emCheckOperate)cboOperate.SelectedIndex;
+            DialogResult = DialogResult.OK;
+            Close();
         }
     }
 

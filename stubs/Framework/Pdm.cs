@@ -6,12 +6,17 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Briteza.Base.CommonDataInfo;
+using Briteza.Base.Configuration;
+using Briteza.Base.WebInvoker.SecDev;
 using Briteza.Base.WebServiceMgr;
 using Briteza.Base.FormsEx;
 using Briteza.Base.FunctionAssistant;
 using Briteza.Base.Object;
 using Briteza.Pdm.ObjectRef;
+using Briteza.Pdm.WebServiceMgr;
 
 namespace Briteza.Pdm.WebServiceMgr
 {
@@ -97,24 +102,74 @@ namespace Briteza.Pdm.WebServiceMgr
 
     public static class PdmWebDRDocument3DMgr
     {
-        public static BritezaGraphNode Document3DGetDocForDownload(long _id) { throw new NotImplementedException(); }
+        internal static readonly string[] Structure = { "Pdm3DDocumentRevHierarchy", "Pdm3DDocumentRevModelDrawing" };
 
-        public static IList<BritezaGraphNode> Document3DGetModelByDrw(long _drwId) { throw new NotImplementedException(); }
+        /// <summary>The document with its structure and drawings, all levels down.</summary>
+        public static BritezaGraphNode Document3DGetDocForDownload(long _id)
+        {
+            return new WebQueryMgr().QueryObjectGraph(null, new BritezaObject(_id, "Pdm3DDocumentRev"), Structure, null, true).roots[0];
+        }
 
-        public static BritezaGraphNode Document3DGetCurrentItr(long _id) { throw new NotImplementedException(); }
+        /// <summary>The models whose drawing this is.</summary>
+        public static IList<BritezaGraphNode> Document3DGetModelByDrw(long _drwId)
+        {
+            return PdmStore.Related(new BritezaObject(_drwId, "Pdm3DDocumentRev"), "Pdm3DDocumentRevModelDrawing", true);
+        }
+
+        public static BritezaGraphNode Document3DGetCurrentItr(long _id)
+        {
+            return PdmStore.Related(new BritezaObject(_id, "Pdm3DDocumentRev"), "Pdm3DDocumentRevItr", false).LastOrDefault()
+                ?? new BritezaGraphNode { entity = new BritezaObject(0, "Pdm3DDocumentItr") };
+        }
     }
 
+    /// <summary>Life states: 0 设计, 1 出库, 2 发布, 3 升版出库, 4 归档.</summary>
     public static class PdmWebDRDocument3DLifeStateMgr
     {
-        public static string Document3DValidateCheckout(BritezaObject _jobj) { throw new NotImplementedException(); }
+        private static string _Validate(BritezaObject _jobj, string _strState, string _strAction)
+        {
+            BritezaObject jobjStored = PdmStore.Load(_jobj.type, _jobj.id);
+            return jobjStored != null && jobjStored.GetPropVal("lifestate") == _strState ? ""
+                : "文档[" + _jobj.GetPropVal("name") + "]的状态为[" + (jobjStored == null ? "" : jobjStored.GetPropVal("lifestate")) + "]，不允许" + _strAction + "！";
+        }
 
-        public static string Document3DValidateCheckoutRev(BritezaObject _jobj) { throw new NotImplementedException(); }
+        public static string Document3DValidateCheckout(BritezaObject _jobj) { return _Validate(_jobj, "0", "出库"); }
 
-        public static string Document3DValidateCheckin(BritezaObject _jobj) { throw new NotImplementedException(); }
+        public static string Document3DValidateCheckoutRev(BritezaObject _jobj) { return _Validate(_jobj, "2", "升版出库"); }
 
-        public static string Document3DValidateCheckinRev(BritezaObject _jobj) { throw new NotImplementedException(); }
+        public static string Document3DValidateCheckin(BritezaObject _jobj) { return _Validate(_jobj, "1", "入库"); }
 
-        public static IList<BritezaGraphNode> Document3DCheckout_Design(IList<BritezaObject> _lstDoc) { throw new NotImplementedException(); }
+        public static string Document3DValidateCheckinRev(BritezaObject _jobj) { return _Validate(_jobj, "3", "升版入库"); }
+
+        /// <summary>Checks the documents and the structure below them out to the logged-in person, into the folder the form set.</summary>
+        public static IList<BritezaGraphNode> Document3DCheckout_Design(IList<BritezaObject> _lstDoc)
+        {
+            var lstResult = new List<BritezaGraphNode>();
+            var hsDone = new HashSet<long>();
+            foreach (BritezaObject jobjDoc in _lstDoc)
+            {
+                string strState = PdmStore.Load(jobjDoc.type, jobjDoc.id).GetPropVal("lifestate");
+                bool bRev = strState == "2";
+                foreach (BritezaGraphNode jnode in PdmWebDRDocument3DMgr.Document3DGetDocForDownload(jobjDoc.id).GetAllNodes())
+                {
+                    if (jnode.entity.GetPropVal("lifestate") != strState || !hsDone.Add(jnode.entity.id))
+                    {
+                        continue;
+                    }
+                    jnode.entity.AppendProp(jobjDoc.properties.Where(o => o.Key.StartsWith("*")).ToDictionary(o => o.Key, o => o.Value), true);
+                    jnode.entity.SetPropVal("lifestate", bRev ? "3" : "1");
+                    PdmStore.Save(new BritezaObject(jnode.entity.id, jnode.entity.type) { properties = { { "lifestate", bRev ? "3" : "1" } } });
+                    var locker = new BritezaLink();
+                    locker.SetPropVal("path", jobjDoc.GetPropVal("*CheckoutPathFile*"));
+                    locker.SetPropVal("checkoutType", bRev ? "1" : "0");
+                    locker.SetPropVal("reason", jobjDoc.GetPropVal("*CheckoutReason*"));
+                    PdmStore.SaveLink("Pdm3DDocumentRevLocker", jnode.entity, BritezaBaseLoginInfo.m_objLoginUser, locker);
+                    PdmStore.SaveLink("Pdm3DDocumentCheckedout", jnode.entity, BritezaBaseLoginInfo.m_objLoginUser, new BritezaLink { properties = { { "path", locker.GetPropVal("path") } } });
+                    lstResult.Add(jnode);
+                }
+            }
+            return lstResult;
+        }
 
         public static void Document3DCheckin_Design(List<BritezaObject> _lstDoc, string _strReason) { throw new NotImplementedException(); }
 
@@ -161,7 +216,7 @@ namespace Briteza.Pdm.ObjectRef
     public class PdmDocumentRevRef
     {
         public BritezaObject currentRev;
-        public BritezaObject currentItr;
+        private BritezaObject m_itr;
 
         public PdmDocumentRevRef(BritezaObject _jobj) : this(_jobj, null, null) { }
 
@@ -170,13 +225,50 @@ namespace Briteza.Pdm.ObjectRef
             currentRev = _jobj;
         }
 
-        public string MD5 { get { throw new NotImplementedException(); } }
+        public BritezaObject currentItr
+        {
+            get { return m_itr ?? (m_itr = PdmWebDRDocument3DMgr.Document3DGetCurrentItr(currentRev.id).entity); }
+        }
+
+        /// <summary>The md5 of the stored current file.</summary>
+        public string MD5
+        {
+            get { return _File(currentItr).GetPropVal("md5"); }
+        }
 
         public string GetPropVal(string _name) { return currentRev.GetPropVal(_name); }
 
-        public string Download(string _strFolder, string _strCfgName, WaitHelper _wait) { throw new NotImplementedException(); }
+        private static BritezaObject _File(BritezaObject _itr)
+        {
+            BritezaGraphNode jnode = PdmStore.Related(_itr, "Pdm3DDocumentItrFile", false).FirstOrDefault();
+            return jnode == null ? new BritezaObject() : jnode.entity;
+        }
 
-        public void GetFile(string _strFolder, WaitHelper _wait) { throw new NotImplementedException(); }
+        private static void _Write(BritezaObject _rev, BritezaObject _itr, string _strFolder)
+        {
+            BritezaObject file = _File(_itr);
+            Directory.CreateDirectory(_strFolder);
+            byte[] content = (byte[])PdmDb.Scalar("select content from Sys_File where objid = @p0", file.id);
+            File.WriteAllBytes(Path.Combine(_strFolder, _rev.GetPropVal("name")), content);
+        }
+
+        /// <summary>Writes the files that the download association named _strCfgName lists into the folder; the path of this document's file.</summary>
+        public string Download(string _strFolder, string _strCfgName, WaitHelper _wait)
+        {
+            CustomClassCfg cfg = ConfigFile.Read<Dictionary<string, CustomClassCfg>>("DownloadAssociationCfg.json")[_strCfgName];
+            var association = (IDownloadAssociation)ReflectHelper.CreateCoClass(cfg.AssemblyName, cfg.ClassName, new object[0]);
+            foreach (PdmDocumentItrRef itrRef in association.GetItrs(this).Values.SelectMany(o => o))
+            {
+                _wait.ResetMsg1("正在下载[" + itrRef.rev.GetPropVal("name") + "]");
+                _Write(itrRef.rev, itrRef.itr, _strFolder);
+            }
+            return Path.Combine(_strFolder, currentRev.GetPropVal("name"));
+        }
+
+        public void GetFile(string _strFolder, WaitHelper _wait)
+        {
+            _Write(currentRev, currentItr, _strFolder);
+        }
     }
 }
 

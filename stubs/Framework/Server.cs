@@ -43,6 +43,19 @@ namespace Briteza.Base.WebServiceMgr
             return Regex.Replace(_strType, "^([A-Z][a-z]+)", "$1_");
         }
 
+        public static object Scalar(string _strSql, params object[] _params)
+        {
+            using (var conn = Open())
+            using (var cmd = new NpgsqlCommand(_strSql, conn))
+            {
+                for (int i = 0; i < _params.Length; i++)
+                {
+                    cmd.Parameters.AddWithValue("p" + i, _params[i] ?? DBNull.Value);
+                }
+                return cmd.ExecuteScalar();
+            }
+        }
+
         /// <summary>Runs the SQL with its parameters (@p0, @p1, …); one object a row, column names as properties.</summary>
         public static IList<BritezaObject> Query(string _strSql, params object[] _params)
         {
