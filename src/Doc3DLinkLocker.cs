@@ -126,7 +126,7 @@ namespace Briteza.Pdm.Addin.Creo
         /// <returns></returns>
         public bool CanCancelCheckoutRev(BritezaObject _jobjDoc)
         {
-            if (_jobjDoc.id == this.JobjA.id)
+            if (_jobjDoc.id != this.JobjA.id)
             {
                 return false;
             }

@@ -10,7 +10,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using Briteza.Base.CommonDataInfo;
 using Briteza.Base.FormsEx;
+using Briteza.Base.WebServiceMgr;
 using Briteza.Base.Object;
 using Briteza.Base.SecDevControl;
 using Briteza.Pdm.WebServiceMgr;
@@ -28,10 +30,10 @@ namespace Infragistics.Win
         public UIElement ElementFromPoint(Point _point)
         {
             var tree = m_control as TreeView;
-            TreeViewHitTestInfo hit = tree == null ? null : tree.HitTest(_point);
-            if (hit != null && hit.Location == TreeViewHitTestLocations.StateImage)
+            TreeNode node = tree == null ? null : tree.GetNodeAt(_point);
+            if (node != null && _point.X >= node.Bounds.Left && _point.X < node.Bounds.Left + 20)
             {
-                return new CheckIndicatorUIElement(m_control);
+                return new CheckEditorCheckBoxUIElement(m_control);
             }
             return this;
         }
@@ -69,7 +71,11 @@ namespace Infragistics.Win.UltraWinTree
         public object Value
         {
             get { return m_node.Row[m_strName]; }
-            set { m_node.Row[m_strName] = value; }
+            set
+            {
+                m_node.Row[m_strName] = value;
+                m_node.ShowRow();
+            }
         }
     }
 
@@ -91,6 +97,13 @@ namespace Infragistics.Win.UltraWinTree
 
         public UltraTreeNode(string _strText) : base(_strText) { }
 
+        /// <summary>Shows the row: its check box (选择) and its text columns.</summary>
+        public void ShowRow()
+        {
+            Text = (Convert.ToBoolean(Row["选择"]) ? "[√] " : "[  ] ") + string.Join("  ", Row.Table.Columns.Cast<System.Data.DataColumn>()
+                .Where(o => o.DataType == typeof(string) && o.ColumnName != "keyid" && o.ColumnName != "parentkeyid").Select(o => Convert.ToString(Row[o])));
+        }
+
         public UltraTreeNodeCells Cells { get { return new UltraTreeNodeCells(this); } }
     }
 }
@@ -102,25 +115,36 @@ namespace Briteza.Base.SecDevControl
         public int Compare(object x, object y) { return string.Compare(Convert.ToString(x), Convert.ToString(y), StringComparison.CurrentCulture); }
     }
 
+    /// <summary>A column of a view config: its name and the property it shows (*node*: the node itself).</summary>
     public class XmlConfigColumnItem
     {
         public string m_strDisplayName;
+        public string m_strProp;
 
-        public object GetObjLinkVal(BritezaGraphNode _jnode) { throw new NotImplementedException(); }
+        public object GetObjLinkVal(BritezaGraphNode _jnode)
+        {
+            return m_strProp == "*node*" ? (object)_jnode : _jnode.entity.GetPropVal(m_strProp);
+        }
     }
 
     public class XmlConfigReport
     {
-        public List<XmlConfigColumnItem> GetListConfigReport() { throw new NotImplementedException(); }
+        private readonly List<XmlConfigColumnItem> m_lstColumns;
+
+        public XmlConfigReport(List<XmlConfigColumnItem> _lstColumns) { m_lstColumns = _lstColumns; }
+
+        public List<XmlConfigColumnItem> GetListConfigReport() { return m_lstColumns; }
     }
 
+    /// <summary>A tree over a DataTable whose rows name their parent (keyid, parentkeyid), each with a check box (选择).</summary>
     public class BritezaUltraGridTree : TreeView, ISupportInitialize
     {
+        private XmlConfigReport m_report;
+        private object m_dataSource;
+
         public Override Override { get; set; }
 
         public Infragistics.Win.UIElement UIElement { get; private set; }
-
-        public object DataSource { get; set; }
 
         public bool IsUpdating { get; private set; }
 
@@ -129,13 +153,48 @@ namespace Briteza.Base.SecDevControl
             UIElement = new Infragistics.Win.UIElement(this);
         }
 
+        public object DataSource
+        {
+            get { return m_dataSource; }
+            set
+            {
+                m_dataSource = value;
+                Nodes.Clear();
+                var dicNodes = new Dictionary<object, UltraTreeNode>();
+                foreach (System.Data.DataRow row in ((System.Data.DataTable)value).Rows)
+                {
+                    var node = new UltraTreeNode("") { Row = row, Tag = row["绑定对象"] };
+                    node.ShowRow();
+                    UltraTreeNode parent;
+                    (row["parentkeyid"] != DBNull.Value && dicNodes.TryGetValue(row["parentkeyid"], out parent) ? parent.Nodes : Nodes).Add(node);
+                    dicNodes[row["keyid"]] = node;
+                }
+            }
+        }
+
         public void BeginInit() { }
 
         public void EndInit() { }
 
-        public void Initialize(string _strXmlName, string _strFlag, bool _bReadonly) { throw new NotImplementedException(); }
+        /// <summary>Reads the view config of that name from the Config folder: its columns become the table's.</summary>
+        public void Initialize(string _strXmlName, string _strFlag, bool _bReadonly)
+        {
+            var doc = new System.Xml.XmlDocument();
+            doc.Load(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(BritezaUltraGridTree).Assembly.Location), "Config", _strXmlName));
+            m_report = new XmlConfigReport(doc.SelectNodes("/Report/Column").Cast<System.Xml.XmlElement>()
+                .Select(o => new XmlConfigColumnItem { m_strDisplayName = o.GetAttribute("name"), m_strProp = o.GetAttribute("prop") }).ToList());
+            var dt = new System.Data.DataTable();
+            foreach (XmlConfigColumnItem item in m_report.GetListConfigReport())
+            {
+                dt.Columns.Add(item.m_strDisplayName, item.m_strProp == "*node*" ? typeof(object) : typeof(string));
+            }
+            dt.Columns.Add("选择", typeof(bool));
+            dt.Columns.Add("keyid", typeof(string));
+            dt.Columns.Add("parentkeyid", typeof(string));
+            DataSource = dt;
+        }
 
-        public XmlConfigReport GetConfigReport() { throw new NotImplementedException(); }
+        public XmlConfigReport GetConfigReport() { return m_report; }
 
         public new void BeginUpdate() { IsUpdating = true; base.BeginUpdate(); }
 
@@ -354,8 +413,13 @@ namespace Briteza.Pdm.CommonUI
         }
     }
 
+    /// <summary>The documents of the structure checked out to the person, a reason and "same update".</summary>
     public class FormCheckIn3DDocumentRev : BritezaForm
     {
+        private readonly Delegate_ValidateChickin m_validate;
+        private readonly TextBox txtReason = new TextBox { Name = "txtReason", Width = 300 };
+        private readonly CheckBox chkSameUpdate = new CheckBox { Name = "chkSameUpdate", Text = "相同更新", Width = 300 };
+
         public bool IsSameUpdate { get; private set; }
 
         public List<BritezaGraphNode> LstDocCheckin { get; private set; }
@@ -364,7 +428,39 @@ namespace Briteza.Pdm.CommonUI
 
         public FormCheckIn3DDocumentRev(BritezaGraphNode _jnodeParent, List<BritezaGraphNode> _lstDoc, Delegate_ValidateChickin _validate)
         {
-            throw new NotImplementedException();
+            m_validate = _validate;
+            LstDocCheckin = _lstDoc.SelectMany(o => PdmWebDRDocument3DMgr.Document3DGetDocForDownload(o.entity.id).GetAllNodes())
+                .Where(o => PdmStore.Related(o.entity, "Pdm3DDocumentRevLocker", false).Any(l => l.entity.id == BritezaBaseLoginInfo.m_objLoginUser.id))
+                .GroupBy(o => o.entity.id).Select(o => o.First()).ToList();
+            Name = "FormCheckIn3DDocumentRev";
+            Text = "入库";
+            Size = new Size(460, 300);
+            StartPosition = FormStartPosition.CenterScreen;
+            var lst = new ListBox { Name = "lstDoc", Width = 300, Height = 80 };
+            lst.Items.AddRange(LstDocCheckin.Select(o => (object)o.entity.GetPropVal("name")).ToArray());
+            var btnOK = new BritezaButton { Name = "btnOK", Text = "确定" };
+            btnOK.Click += btnOK_Click;
+            var panel = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown };
+            panel.Controls.AddRange(new Control[] { lst, new Label { Text = "入库原因" }, txtReason, chkSameUpdate, btnOK,
+                new BritezaButton { Name = "btnCancel", Text = "取消", DialogResult = DialogResult.Cancel } });
+            Controls.Add(panel);
+        }
+
+        private void btnOK_Click(object sender, EventArgs e)
+        {
+            foreach (BritezaGraphNode jnode in LstDocCheckin)
+            {
+                string strErr = m_validate(jnode.entity);
+                if (!string.IsNullOrEmpty(strErr))
+                {
+                    BritezaFormMessage.Show(this, strErr, emMessageType.Warning);
+                    return;
+                }
+            }
+            IsSameUpdate = chkSameUpdate.Checked;
+            CheckInReason = txtReason.Text;
+            DialogResult = DialogResult.Yes;
+            Close();
         }
     }
 }

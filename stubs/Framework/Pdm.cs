@@ -171,15 +171,57 @@ namespace Briteza.Pdm.WebServiceMgr
             return lstResult;
         }
 
-        public static void Document3DCheckin_Design(List<BritezaObject> _lstDoc, string _strReason) { throw new NotImplementedException(); }
+        /// <summary>Gives each document a new iteration (a new revision when _bRev) with its uploaded file, life state 0, and removes its checkout.</summary>
+        private static void _Checkin(List<BritezaObject> _lstDoc, bool _bRev)
+        {
+            foreach (BritezaObject jobjDoc in _lstDoc)
+            {
+                BritezaObject jobjStored = PdmStore.Load(jobjDoc.type, jobjDoc.id);
+                var jobjNew = new BritezaObject(jobjDoc.id, jobjDoc.type);
+                jobjNew.SetPropVal("name", jobjStored.GetPropVal("name"));
+                jobjNew.SetPropVal("lifestate", "0");
+                jobjNew.SetPropVal("revno", (jobjStored.GetIntPropVal("revno") + (_bRev ? 1 : 0)).ToString());
+                jobjNew.SetPropVal("itrno", _bRev ? "1" : (jobjStored.GetIntPropVal("itrno") + 1).ToString());
+                jobjNew.SetPropVal("lastmodifier", BritezaBaseLoginInfo.m_strUser);
+                jobjNew.SetPropVal("lastmodifydate", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                jobjNew.SetPropVal("*fileid*", jobjDoc.GetPropVal("*fileid*"));
+                PdmStore.Save(jobjNew);
+                PdmStore.AddIteration(jobjNew);
+                _RemoveCheckout(jobjDoc);
+            }
+        }
 
-        public static void Document3DCheckinRev_Design(List<BritezaObject> _lstDoc, string _strReason) { throw new NotImplementedException(); }
+        private static void _RemoveCheckout(BritezaObject _jobjDoc)
+        {
+            foreach (string strLink in new[] { "Pdm3DDocumentRevLocker", "Pdm3DDocumentCheckedout" })
+            {
+                PdmStore.DeleteLinks(strLink, "a_objid = @p0 and a_classtype = @p1", _jobjDoc.id, _jobjDoc.type);
+            }
+        }
 
-        public static void Document3DCancelCheckout_Design(List<BritezaObject> _lstDoc) { throw new NotImplementedException(); }
+        private static void _CancelCheckout(List<BritezaObject> _lstDoc, string _strState)
+        {
+            foreach (BritezaObject jobjDoc in _lstDoc)
+            {
+                PdmStore.Save(new BritezaObject(jobjDoc.id, jobjDoc.type) { properties = { { "lifestate", _strState } } });
+                _RemoveCheckout(jobjDoc);
+            }
+        }
 
-        public static void Document3DCancelCheckout_Release(List<BritezaObject> _lstDoc) { throw new NotImplementedException(); }
+        public static void Document3DCheckin_Design(List<BritezaObject> _lstDoc, string _strReason) { _Checkin(_lstDoc, false); }
 
-        public static string Document3DGetCheckoutPathFile(BritezaObject _jobj) { throw new NotImplementedException(); }
+        public static void Document3DCheckinRev_Design(List<BritezaObject> _lstDoc, string _strReason) { _Checkin(_lstDoc, true); }
+
+        public static void Document3DCancelCheckout_Design(List<BritezaObject> _lstDoc) { _CancelCheckout(_lstDoc, "0"); }
+
+        public static void Document3DCancelCheckout_Release(List<BritezaObject> _lstDoc) { _CancelCheckout(_lstDoc, "2"); }
+
+        /// <summary>Where the document's checked-out file is: the checkout's folder and the document's name.</summary>
+        public static string Document3DGetCheckoutPathFile(BritezaObject _jobj)
+        {
+            BritezaGraphNode jnode = PdmStore.Related(_jobj, "Pdm3DDocumentCheckedout", false).FirstOrDefault();
+            return jnode == null ? "" : Path.Combine(jnode.relation.GetPropVal("path"), _jobj.GetPropVal("name"));
+        }
     }
 
     public static class PdmWebESignatureMgr
