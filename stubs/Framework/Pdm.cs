@@ -12,6 +12,7 @@ using Briteza.Base.CommonDataInfo;
 using Briteza.Base.Configuration;
 using Briteza.Base.WebInvoker.SecDev;
 using Briteza.Base.WebServiceMgr;
+using Newtonsoft.Json;
 using Briteza.Base.FormsEx;
 using Briteza.Base.FunctionAssistant;
 using Briteza.Base.Object;
@@ -226,13 +227,30 @@ namespace Briteza.Pdm.WebServiceMgr
 
     public static class PdmWebESignatureMgr
     {
-        public static IList<BritezaObject> DocumentSignatureRead(long _id, string _strType) { throw new NotImplementedException(); }
+        /// <summary>The drawing's signatures: NAMELOCATION SIGNCONTENT TIMELOCATION TIMECONTENT.</summary>
+        public static IList<BritezaObject> DocumentSignatureRead(long _id, string _strType)
+        {
+            return PdmDb.Query("select namelocation, signcontent, timelocation, timecontent from Sys_Signature where doc_objid = @p0 and doc_classtype = @p1 order by objid", _id, _strType);
+        }
     }
 
     /// <summary>The drawing-release system stand-in: stores the folder, each document with its properties and its file.</summary>
     public static class DRSIntegrationHelper
     {
-        public static void SendToDRS_WithoutDownload(BritezaGraph _jgraph, object _ctx, WaitHelper _wait) { throw new NotImplementedException(); }
+        public static void SendToDRS_WithoutDownload(BritezaGraph _jgraph, object _ctx, WaitHelper _wait)
+        {
+            foreach (BritezaGraphNode jnodeFolder in _jgraph.roots)
+            {
+                long folderId = Convert.ToInt64(PdmDb.Scalar("insert into Drs_Folder (name, props) values (@p0, cast(@p1 as jsonb)) returning objid",
+                    jnodeFolder.entity.GetPropVal("name"), JsonConvert.SerializeObject(jnodeFolder.entity.properties)));
+                foreach (BritezaGraphNode jnodeDoc in jnodeFolder.children)
+                {
+                    _wait.ResetMsg1("下发[" + jnodeDoc.entity.GetPropVal("Name") + "]");
+                    PdmDb.Scalar("insert into Drs_Document (folder_objid, name, props, content) values (@p0, @p1, cast(@p2 as jsonb), @p3) returning objid",
+                        folderId, jnodeDoc.entity.GetPropVal("Name"), JsonConvert.SerializeObject(jnodeDoc.entity.properties), File.ReadAllBytes(jnodeDoc.entity.GetPropVal("*fullpath*")));
+                }
+            }
+        }
     }
 }
 

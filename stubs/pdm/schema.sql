@@ -33,3 +33,7 @@ select pdm_link_table(t) from unnest(array['Pdm_FolderHierarchy', 'Plm_ProductCl
 alter table Pdm_3DDocumentRevLocker add column path text, add column checkoutType text;
 alter table Pdm_3DDocumentInFolder add column reference text;
 alter table Pdm_3DDocumentCheckedout add column path text;
+
+-- The drawing-release system stand-in: each send stores its folder and its documents with their files.
+create table Drs_Folder (objid bigserial primary key, name text, props jsonb not null default '{}', sentat timestamp default now());
+create table Drs_Document (objid bigserial primary key, folder_objid bigint, name text, props jsonb not null default '{}', content bytea);
