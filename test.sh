@@ -5,7 +5,7 @@ cd "$(dirname "$0")"
 stubs/pdm/start.sh pdm_test --fresh
 if [ -z "$DISPLAY" ]; then
     export DISPLAY=:99
-    if ! pgrep -x Xvfb >/dev/null; then
+    if [ ! -e /tmp/.X99-lock ]; then
         Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 &
         sleep 2
     fi
