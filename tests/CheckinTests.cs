@@ -22,7 +22,7 @@ namespace Addin.Tests
             Ui.Uploaded(nameAndLines);
             if (released != null)
             {
-                Db.Rows("update Pdm_3DDocumentRev set lifestate = '2' where name = @p0 returning objid", released);
+                Db.Exec("update Pdm_3DDocumentRev set lifestate = '2' where name = @p0", released);
             }
             string target = Path.Combine(Path.GetTempPath(), "ci-" + Guid.NewGuid().ToString("N"));
             Assert.Equal(1, CheckoutTests.CheckOut(nameAndLines[0], CheckoutTests.CheckoutInto(target)));

@@ -55,7 +55,7 @@ namespace Addin.Tests
         public void CheckOut_of_a_released_document_is_a_checkout_for_a_new_revision()
         {
             Ui.Uploaded("rv.prt", "DOC_CODE=RV");
-            Db.Rows("update Pdm_3DDocumentRev set lifestate = '2' where name = 'rv.prt' returning objid");
+            Db.Exec("update Pdm_3DDocumentRev set lifestate = '2' where name = 'rv.prt'");
 
             Assert.Equal(1, CheckOut("rv.prt", CheckoutInto(Path.Combine(Path.GetTempPath(), "rv-" + Guid.NewGuid().ToString("N")))));
 
@@ -67,7 +67,7 @@ namespace Addin.Tests
         public void CheckOut_refuses_an_archived_document()
         {
             Ui.Uploaded("ar.prt", "DOC_CODE=AR");
-            Db.Rows("update Pdm_3DDocumentRev set lifestate = '4' where name = 'ar.prt' returning objid");
+            Db.Exec("update Pdm_3DDocumentRev set lifestate = '4' where name = 'ar.prt'");
 
             Assert.Equal(0, CheckOut("ar.prt", Ui.Message("归档状态")));
         }

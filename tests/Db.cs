@@ -13,6 +13,11 @@ namespace Addin.Tests
             return PdmDb.Query(sql, args);
         }
 
+        public static void Exec(string sql, params object[] args)
+        {
+            PdmDb.Scalar(sql, args);
+        }
+
         public static BritezaObject Doc(string name)
         {
             return Rows("select * from Pdm_3DDocumentRev where name = @p0", name).Single();

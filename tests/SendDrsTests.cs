@@ -20,7 +20,7 @@ namespace Addin.Tests
 
         private static void Sign(string drawing)
         {
-            Db.Rows("insert into Sys_Signature (doc_objid, doc_classtype, namelocation, signcontent, timelocation, timecontent) values (@p0, 'Pdm3DDocumentRev', 'designer', 'zhang', 'date', '2026-12-18') returning objid",
+            Db.Exec("insert into Sys_Signature (doc_objid, doc_classtype, namelocation, signcontent, timelocation, timecontent) values (@p0, 'Pdm3DDocumentRev', 'designer', 'zhang', 'date', '2026-12-18')",
                 Db.Doc(drawing).GetLongPropVal("objid"));
         }
 
@@ -48,14 +48,14 @@ namespace Addin.Tests
         {
             Ui.Uploaded("so.asm", "DOC_CODE=SO-A|@so.drw", "so.drw", "VIEW=front");
             Sign("so.drw");
-            Db.Rows("insert into Sys_Config (name, value) values ('CreoTookAddIn/CreoSignature_Old', 'True') returning name");
+            Db.Exec("insert into Sys_Config (name, value) values ('CreoTookAddIn/CreoSignature_Old', 'True')");
             try
             {
                 Assert.Equal(1, Ui.Run(CreoMain.SendDrs, Ui.PickDocument("设计文档", "so.asm")));
             }
             finally
             {
-                Db.Rows("delete from Sys_Config where name = 'CreoTookAddIn/CreoSignature_Old' returning name");
+                Db.Exec("delete from Sys_Config where name = 'CreoTookAddIn/CreoSignature_Old'");
             }
 
             Assert.Contains("SIGNATURE_OLD=designer^zhang;", SentPdf("so.pdf"));

@@ -58,7 +58,7 @@ namespace Addin.Tests
         [Fact]
         public void Import2Pdm_stops_on_a_matching_value_that_the_pdm_holds_under_another_name()
         {
-            Db.Rows("insert into Pdm_3DDocumentRev (classtype, name, doccode) values ('Pdm3DDocumentRev', 'held.prt', 'HELD') returning objid");
+            Db.Exec("insert into Pdm_3DDocumentRev (classtype, name, doccode) values ('Pdm3DDocumentRev', 'held.prt', 'HELD')");
             string dir = Ui.Models("nw.prt", "DOC_CODE=HELD");
 
             Assert.Equal(-1, Ui.Import(Path.Combine(dir, "nw.prt"), Ui.PickFolder("设计文档").Concat(new[] { Ui.Message("在本批次文件与系统中文件中存在冲突") }).ToArray()));

@@ -206,9 +206,8 @@ namespace Briteza.Base.SecDevControl
 
 namespace Briteza.Pdm.BusinessModule
 {
-    public class BritezaUltraTreeSort_PdmPrdTree : IComparer
+    public class BritezaUltraTreeSort_PdmPrdTree : Briteza.Base.SecDevControl.BritezaUltraTreeSortCommon
     {
-        public int Compare(object x, object y) { return string.Compare(Convert.ToString(x), Convert.ToString(y), StringComparison.CurrentCulture); }
     }
 
     /// <summary>The PDM browser's left tree: nodes whose Tag is the BritezaGraphNode; a node with *ExistSub is filled when expanded.</summary>

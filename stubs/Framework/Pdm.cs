@@ -246,7 +246,7 @@ namespace Briteza.Pdm.WebServiceMgr
                 foreach (BritezaGraphNode jnodeDoc in jnodeFolder.children)
                 {
                     _wait.ResetMsg1("下发[" + jnodeDoc.entity.GetPropVal("Name") + "]");
-                    PdmDb.Scalar("insert into Drs_Document (folder_objid, name, props, content) values (@p0, @p1, cast(@p2 as jsonb), @p3) returning objid",
+                    PdmDb.Scalar("insert into Drs_Document (folder_objid, name, props, content) values (@p0, @p1, cast(@p2 as jsonb), @p3)",
                         folderId, jnodeDoc.entity.GetPropVal("Name"), JsonConvert.SerializeObject(jnodeDoc.entity.properties), File.ReadAllBytes(jnodeDoc.entity.GetPropVal("*fullpath*")));
                 }
             }

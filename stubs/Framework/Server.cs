@@ -43,15 +43,21 @@ namespace Briteza.Base.WebServiceMgr
             return Regex.Replace(_strType, "^([A-Z][a-z]+)", "$1_");
         }
 
+        private static NpgsqlCommand _Command(NpgsqlConnection _conn, string _strSql, object[] _params)
+        {
+            var cmd = new NpgsqlCommand(_strSql, _conn);
+            for (int i = 0; i < _params.Length; i++)
+            {
+                cmd.Parameters.AddWithValue("p" + i, _params[i] ?? DBNull.Value);
+            }
+            return cmd;
+        }
+
         public static object Scalar(string _strSql, params object[] _params)
         {
             using (var conn = Open())
-            using (var cmd = new NpgsqlCommand(_strSql, conn))
+            using (var cmd = _Command(conn, _strSql, _params))
             {
-                for (int i = 0; i < _params.Length; i++)
-                {
-                    cmd.Parameters.AddWithValue("p" + i, _params[i] ?? DBNull.Value);
-                }
                 return cmd.ExecuteScalar();
             }
         }
@@ -61,12 +67,8 @@ namespace Briteza.Base.WebServiceMgr
         {
             var lst = new List<BritezaObject>();
             using (var conn = Open())
-            using (var cmd = new NpgsqlCommand(_strSql, conn))
+            using (var cmd = _Command(conn, _strSql, _params))
             {
-                for (int i = 0; i < _params.Length; i++)
-                {
-                    cmd.Parameters.AddWithValue("p" + i, _params[i] ?? DBNull.Value);
-                }
                 using (var reader = cmd.ExecuteReader())
                 {
                     while (reader.Read())

@@ -164,7 +164,7 @@ namespace Briteza.Base.WebServiceMgr
 
         public static void DeleteLinks(string _strLinkType, string _strWhere, params object[] _params)
         {
-            PdmDb.Query("delete from " + PdmDb.TableOf(_strLinkType) + " where " + _strWhere + " returning objid", _params);
+            PdmDb.Scalar("delete from " + PdmDb.TableOf(_strLinkType) + " where " + _strWhere, _params);
         }
     }
 }

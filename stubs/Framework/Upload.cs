@@ -92,8 +92,8 @@ namespace Briteza.Pdm.DataHandler
                 }
                 _wait.ResetMsg1("上传[" + jobj.GetPropVal("name") + "]");
                 string strMd5 = CommonFunction.GetMD5HashFromFile(strPath);
-                jobj.SetPropVal("*fileid*", PdmDb.Query("insert into Sys_File (name, md5, content) values (@p0, @p1, @p2) returning objid",
-                    jobj.GetPropVal("name"), strMd5, File.ReadAllBytes(strPath))[0].GetPropVal("objid"));
+                jobj.SetPropVal("*fileid*", Convert.ToString(PdmDb.Scalar("insert into Sys_File (name, md5, content) values (@p0, @p1, @p2) returning objid",
+                    jobj.GetPropVal("name"), strMd5, File.ReadAllBytes(strPath))));
                 jobj.SetPropVal("md5", strMd5);
             }
             return _jgraph;
