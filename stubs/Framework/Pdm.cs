@@ -56,9 +56,8 @@ namespace Briteza.Pdm.WebServiceMgr
             if (_id == 0)
             {
                 string strLink = PdmDb.TableOf(s_subLinks[_strType][0]);
-                lst = PdmDb.Query("select objid from " + PdmDb.TableOf(_strType) + " where objid not in (select b_objid from " + strLink
-                        + " where lower(b_classtype) = lower(@p0)) order by objid", _strType)
-                    .Select(o => new BritezaGraphNode { entity = PdmStore.Load(_strType, o.GetLongPropVal("objid")), relation = new BritezaLink() })
+                lst = PdmStore.Select(_strType, "objid not in (select b_objid from " + strLink + " where lower(b_classtype) = lower(@p0))", _strType)
+                    .Select(o => new BritezaGraphNode { entity = o, relation = new BritezaLink() })
                     .ToList();
             }
             else
@@ -184,7 +183,7 @@ namespace Briteza.Pdm.WebServiceMgr
                 jobjNew.SetPropVal("revno", (jobjStored.GetIntPropVal("revno") + (_bRev ? 1 : 0)).ToString());
                 jobjNew.SetPropVal("itrno", _bRev ? "1" : (jobjStored.GetIntPropVal("itrno") + 1).ToString());
                 jobjNew.SetPropVal("lastmodifier", BritezaBaseLoginInfo.m_strUser);
-                jobjNew.SetPropVal("lastmodifydate", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                jobjNew.SetPropVal("lastmodifydate", PdmStore.Now());
                 jobjNew.SetPropVal("*fileid*", jobjDoc.GetPropVal("*fileid*"));
                 PdmStore.Save(jobjNew);
                 PdmStore.AddIteration(jobjNew);

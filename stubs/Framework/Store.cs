@@ -38,17 +38,29 @@ namespace Briteza.Base.WebServiceMgr
             return _obj;
         }
 
+        /// <summary>The objects of a class whose rows meet the condition, read with one query.</summary>
+        public static IList<BritezaObject> Select(string _strType, string _strWhere, params object[] _params)
+        {
+            return PdmDb.Query("select * from " + PdmDb.TableOf(_strType) + " where " + _strWhere + " order by objid", _params)
+                .Select(row => _Fill(new BritezaObject(row.GetLongPropVal("objid"), row.GetPropVal("classtype") == "" ? _strType : row.GetPropVal("classtype")), row))
+                .ToList();
+        }
+
         public static BritezaObject Load(string _strType, long _id)
         {
-            BritezaObject row = PdmDb.Query("select * from " + PdmDb.TableOf(_strType) + " where objid = @p0", _id).FirstOrDefault();
-            return row == null ? null : _Fill(new BritezaObject(_id, row.GetPropVal("classtype") == "" ? _strType : row.GetPropVal("classtype")), row);
+            return Select(_strType, "objid = @p0", _id).FirstOrDefault();
         }
 
         /// <summary>The objects of a class that match the column's value.</summary>
         public static IList<BritezaObject> Find(string _strType, string _strColumn, object _value)
         {
-            return PdmDb.Query("select objid from " + PdmDb.TableOf(_strType) + " where " + _strColumn + " = @p0 order by objid", _value)
-                .Select(o => Load(_strType, o.GetLongPropVal("objid"))).ToList();
+            return Select(_strType, _strColumn + " = @p0", _value);
+        }
+
+        /// <summary>The time as the server stand-in writes it into creation and modification dates.</summary>
+        public static string Now()
+        {
+            return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         }
 
         /// <summary>The links of that type from the object (to it when reversed), each with the object at its other end.</summary>
@@ -107,10 +119,10 @@ namespace Briteza.Base.WebServiceMgr
         /// <summary>Stores the object: a new one (id 0) gets its id, a known one is updated.</summary>
         public static void Save(BritezaObject _obj)
         {
-            bool bNew = _obj.id == 0;
-            if (bNew && _obj.type.Equals("Pdm3DDocumentRev", StringComparison.OrdinalIgnoreCase))
+            bool bNewDoc = _obj.id == 0 && _obj.type.Equals("Pdm3DDocumentRev", StringComparison.OrdinalIgnoreCase);
+            if (bNewDoc)
             {
-                string strNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                string strNow = Now();
                 _obj.SetPropVal("lifestate", "0");
                 _obj.SetPropVal("revno", "1");
                 _obj.SetPropVal("itrno", "1");
@@ -120,7 +132,7 @@ namespace Briteza.Base.WebServiceMgr
                 _obj.SetPropVal("lastmodifydate", strNow);
             }
             _obj.id = _Write(PdmDb.TableOf(_obj.type), _obj, _obj.id, new Dictionary<string, object> { { "classtype", _obj.type } });
-            if (bNew && _obj.type.Equals("Pdm3DDocumentRev", StringComparison.OrdinalIgnoreCase))
+            if (bNewDoc)
             {
                 AddIteration(_obj);
             }
@@ -134,7 +146,7 @@ namespace Briteza.Base.WebServiceMgr
             itr.SetPropVal("itrno", _doc.GetPropVal("itrno"));
             itr.SetPropVal("revno", _doc.GetPropVal("revno"));
             itr.SetPropVal("creator", BritezaBaseLoginInfo.m_strUser);
-            itr.SetPropVal("creationdate", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+            itr.SetPropVal("creationdate", Now());
             Save(itr);
             SaveLink("Pdm3DDocumentRevItr", _doc, itr, new BritezaLink());
             if (_doc.GetLongPropVal("*fileid*") > 0)
