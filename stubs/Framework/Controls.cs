@@ -180,7 +180,7 @@ namespace Briteza.Base.SecDevControl
         public void Initialize(string _strXmlName, string _strFlag, bool _bReadonly)
         {
             var doc = new System.Xml.XmlDocument();
-            doc.Load(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(BritezaUltraGridTree).Assembly.Location), "Config", _strXmlName));
+            doc.Load(Briteza.Base.Configuration.ConfigFile.PathOf(_strXmlName));
             m_report = new XmlConfigReport(doc.SelectNodes("/Report/Column").Cast<System.Xml.XmlElement>()
                 .Select(o => new XmlConfigColumnItem { m_strDisplayName = o.GetAttribute("name"), m_strProp = o.GetAttribute("prop") }).ToList());
             var dt = new System.Data.DataTable();

@@ -54,11 +54,7 @@ namespace Briteza.Base.Object
             return long.TryParse(GetPropVal(_name), out n) ? n : 0;
         }
 
-        public bool GetBoolPropVal(string _name)
-        {
-            string val = GetPropVal(_name);
-            return val == "1" || val.Equals("true", StringComparison.OrdinalIgnoreCase);
-        }
+        public bool GetBoolPropVal(string _name) { return Briteza.Base.DataHandler.CommonFunction.ConvertToBool(GetPropVal(_name)); }
 
         public void SetBoolPropVal(string _name, bool _val) { SetPropVal(_name, _val ? "true" : "false"); }
 

@@ -201,10 +201,14 @@ namespace Briteza.Base.Configuration
     /// <summary>The configs in the Config folder beside the framework.</summary>
     public static class ConfigFile
     {
+        public static string PathOf(string _strName)
+        {
+            return Path.Combine(Path.GetDirectoryName(typeof(ConfigFile).Assembly.Location), "Config", _strName);
+        }
+
         public static T Read<T>(string _strName)
         {
-            string strPath = Path.Combine(Path.GetDirectoryName(typeof(ConfigFile).Assembly.Location), "Config", _strName);
-            return JsonConvert.DeserializeObject<T>(File.ReadAllText(strPath));
+            return JsonConvert.DeserializeObject<T>(File.ReadAllText(PathOf(_strName)));
         }
     }
 }
