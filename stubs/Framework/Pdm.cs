@@ -148,9 +148,10 @@ namespace Briteza.Pdm.WebServiceMgr
             var hsDone = new HashSet<long>();
             foreach (BritezaObject jobjDoc in _lstDoc)
             {
-                string strState = PdmStore.Load(jobjDoc.type, jobjDoc.id).GetPropVal("lifestate");
+                BritezaGraphNode jnodeRoot = PdmWebDRDocument3DMgr.Document3DGetDocForDownload(jobjDoc.id);
+                string strState = jnodeRoot.entity.GetPropVal("lifestate");
                 bool bRev = strState == "2";
-                foreach (BritezaGraphNode jnode in PdmWebDRDocument3DMgr.Document3DGetDocForDownload(jobjDoc.id).GetAllNodes())
+                foreach (BritezaGraphNode jnode in jnodeRoot.GetAllNodes())
                 {
                     if (jnode.entity.GetPropVal("lifestate") != strState || !hsDone.Add(jnode.entity.id))
                     {

@@ -19,9 +19,17 @@ namespace Briteza.Base.WebServiceMgr
     {
         private static readonly string[] s_fixed = { "objid", "classtype", "props", "content", "a_objid", "a_classtype", "b_objid", "b_classtype" };
 
+        private static readonly Dictionary<string, HashSet<string>> s_columns = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The named columns of the table, read once: the schema does not change while the program runs.</summary>
         private static HashSet<string> _Columns(string _strTable)
         {
-            return new HashSet<string>(PdmDb.Query("select column_name from information_schema.columns where table_name = @p0", _strTable.ToLower())
+            HashSet<string> columns;
+            if (s_columns.TryGetValue(_strTable, out columns))
+            {
+                return columns;
+            }
+            return s_columns[_strTable] = new HashSet<string>(PdmDb.Query("select column_name from information_schema.columns where table_name = @p0", _strTable.ToLower())
                 .Select(o => o.GetPropVal("column_name")).Where(o => !s_fixed.Contains(o)));
         }
 
