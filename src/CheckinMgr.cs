@@ -138,17 +138,16 @@ namespace Briteza.Pdm.Addin.Creo
 
             if (m_DocLocker.Jlink.GetIntPropVal("checkoutType") == 1)
             {
-                _DoCheckin(_jobjParent, jnodeRoot, PdmWebDRDocument3DLifeStateMgr.Document3DValidateCheckinRev,
+                return _DoCheckin(_jobjParent, jnodeRoot, PdmWebDRDocument3DLifeStateMgr.Document3DValidateCheckinRev,
                     PdmWebDRDocument3DLifeStateMgr.Document3DCheckin_Design, PdmWebDRDocument3DLifeStateMgr.Document3DCheckinRev_Design,
                     PdmWebDRDocument3DLifeStateMgr.Document3DCancelCheckout_Release, false);
             }
             else
             {
-                _DoCheckin(_jobjParent, jnodeRoot, PdmWebDRDocument3DLifeStateMgr.Document3DValidateCheckin,
+                return _DoCheckin(_jobjParent, jnodeRoot, PdmWebDRDocument3DLifeStateMgr.Document3DValidateCheckin,
                     PdmWebDRDocument3DLifeStateMgr.Document3DCheckin_Design, PdmWebDRDocument3DLifeStateMgr.Document3DCheckinRev_Design,
                     PdmWebDRDocument3DLifeStateMgr.Document3DCancelCheckout_Design, true);
             }
-            return true;
         }
 
         private bool _DoCheckin(BritezaObject _jobjParent, BritezaGraphNode _jnodeRoot, Delegate_ValidateChickin _validateCheckIn,

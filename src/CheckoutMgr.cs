@@ -140,6 +140,7 @@ namespace Briteza.Pdm.Addin.Creo
                     }
                 }
             }
+            frmCheckOut.Dispose();
             #endregion
         }
 

@@ -299,11 +299,11 @@ namespace Briteza.Pdm.Addin.Creo
                 // nodes that the local files are matched against below.
                 BritezaGraphNode graph = PdmWebDRDocument3DMgr.Document3DGetDocForDownload(objDocOver3D.entity.id);
                
-                // Drawing nodes are picked by a case-sensitive .drw suffix, then grouped by name
+                // Drawing nodes are picked by a .drw suffix in any case, then grouped by name
                 // ignoring case, keeping the first node of each group. For example, nodes a.drw
                 // and A.drw become one key, and a lookup with A.DRW still finds it.
                 var dictObjDrw = graph.GetAllNodes()
-                                      .Where(o => o.entity.GetPropVal("name").EndsWith(".drw", StringComparison.CurrentCulture))
+                                      .Where(o => o.entity.GetPropVal("name").EndsWith(".drw", StringComparison.CurrentCultureIgnoreCase))
                                       .GroupBy(o => o.entity.GetPropVal("name"), StringComparer.OrdinalIgnoreCase)
                                       .ToDictionary(k => k.Key, v => v.FirstOrDefault(), StringComparer.OrdinalIgnoreCase);
 

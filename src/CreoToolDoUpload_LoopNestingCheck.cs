@@ -53,7 +53,7 @@ namespace Briteza.Pdm.Addin.Creo
                 string strCurMatchRuleProp = _GetMatchRuleProp(curNode.entity, lstRules);
                 string strErrLoopRules = "[" + curNode.entity.GetPropVal("name") + "]与其下属文件形成循环嵌套，匹配值：[" + strCurMatchRuleProp + "]：\r\n";
                 IList<BritezaGraphNode> lstDoc = curNode.GetAllChildNodesByType("Pdm3DDocumentRev");
-                if (lstDoc.Count == 0)
+                if (lstDoc.Count == 0 || lstRules.All(o => string.IsNullOrEmpty(curNode.entity.GetPropVal(o))))
                 {
                     continue;
                 }

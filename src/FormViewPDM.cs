@@ -149,6 +149,7 @@ namespace Briteza.Pdm.Addin.Creo
 
                 if (!VirtualDefault_CheckObjViewRight(_nodeTreeNew, out strNoRightMsg))
                 {
+                    m_frmObjectDetail.Visible = false;
                     BritezaFormMessage.Show(strNoRightMsg, emMessageType.Message);
                     return;
                 }

@@ -27,7 +27,7 @@ namespace Briteza.Pdm.Addin.Creo
         {
             SimpleLoginCfg cfg = new SimpleLoginCfg
             {
-                User = BritezaBaseLoginInfo.m_objLoginUser.GetPropVal("name"),
+                User = BritezaBaseLoginInfo.m_objLoginUser.GetPropVal(BritezaBaseLoginInfo.m_bStaffno ? "STAFFNO" : "name"),
                 Pwd = _ProtectPwd(BritezaBaseLoginInfo.m_strPassWord),
                 Property = BritezaBaseLoginInfo.m_bStaffno ? "staffno" : "name",
                 IP = BritezaBaseLoginInfo.m_strServiceIP,

@@ -56,7 +56,7 @@ namespace Briteza.Pdm.Addin.Creo
                     this._GenerateUploadSteps();
                 }
 
-                if (!this.m_stepDoUploadMgr.IsUsable())
+                if (this.m_stepDoUploadMgr == null || !this.m_stepDoUploadMgr.IsUsable())
                 {
                     throw new ITMException(emErrorCodeLevel.Wargning, "未配置[Standard_WithIntegrationAndStructure]上传步骤，请联系实施人员！");
                 }

@@ -113,9 +113,9 @@ namespace Briteza.Pdm.Addin.Creo
 
                 return result;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return null;
+                throw new ITMException(emErrorCodeLevel.Error, "加载上传步骤[" + _cfg.ClassName + "]失败：" + ex.GetBaseException().Message);
             }
         }
     }

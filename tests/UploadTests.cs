@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using Briteza.Base.Configuration;
 using Briteza.Base.DataHandler;
 using Briteza.Pdm.Addin.Creo;
 using Xunit;
@@ -53,6 +54,26 @@ namespace Addin.Tests
             Assert.Equal(-1, Ui.Import(Path.Combine(dir, name + ".asm"), Ui.PickFolder("设计文档").Concat(new[] { Ui.Message(message) }).ToArray()));
 
             Assert.Empty(Db.Rows("select name from Pdm_3DDocumentRev where name = @p0", name + ".asm"));
+        }
+
+        [Fact]
+        public void Import2Pdm_stops_when_a_configured_step_cannot_be_loaded()
+        {
+            string cfg = ConfigFile.PathOf("ImportDocCfg.json");
+            string original = File.ReadAllText(cfg);
+            File.WriteAllText(cfg, original.Replace("CreoToolDoUpload_LoopNestingCheck", "CreoToolDoUpload_Missing"));
+            try
+            {
+                string dir = Ui.Models("ms.prt", "DOC_CODE=MS");
+
+                Assert.Equal(-1, Ui.Import(Path.Combine(dir, "ms.prt"), Ui.PickFolder("设计文档").Concat(new[] { Ui.Message("CreoToolDoUpload_Missing") }).ToArray()));
+
+                Assert.Empty(Db.Rows("select name from Pdm_3DDocumentRev where name = 'ms.prt'"));
+            }
+            finally
+            {
+                File.WriteAllText(cfg, original);
+            }
         }
 
         [Fact]
