@@ -17,7 +17,6 @@ using Briteza.Pdm.WebServiceMgr;
 using Briteza.Pdm.CommonUI;
 using Briteza.Pdm.Assistant;
 using Briteza.Pdm.DataHandler;
-using Newtonsoft.Json;
 using System.IO;
 using Briteza.Integration.Assistant;
 
@@ -156,7 +155,6 @@ namespace Briteza.Pdm.Addin.Creo
         {
             HashSet<long> hsIdsExclude = new HashSet<long>();
             hsIdsExclude.Add(_jnodeRoot.entity.id);
-            List<string> lstIdrMapFailed = new List<string>();
 
             FormCheckIn3DDocumentRev frm = new FormCheckIn3DDocumentRev(
                 new BritezaGraphNode() { entity = _jobjParent },
@@ -267,8 +265,7 @@ namespace Briteza.Pdm.Addin.Creo
                             .ToDictionary(o => o.id, o => o.GetIntPropVal("lifestate"));
                         foreach (BritezaObject jobjTemp in lstDocTemp)
                         {
-                            long lId = jobjTemp.id;
-                            jobjTemp.SetIntPropVal("lifestate", dicLifeState[lId]);
+                            jobjTemp.SetIntPropVal("lifestate", dicLifeState[jobjTemp.id]);
                             jobjTemp.DelProp("revno");
                             jobjTemp.DelProp("itrno");
                         }
@@ -300,8 +297,7 @@ namespace Briteza.Pdm.Addin.Creo
                             .ToDictionary(o => o.id, o => o.GetIntPropVal("lifestate"));
                         foreach (BritezaObject jobjTemp in lstDocTemp)
                         {
-                            long lId = jobjTemp.id;
-                            jobjTemp.SetIntPropVal("lifestate", dicLifeState[lId]);
+                            jobjTemp.SetIntPropVal("lifestate", dicLifeState[jobjTemp.id]);
                             jobjTemp.DelProp("revno");
                             jobjTemp.DelProp("itrno");
                         }
@@ -331,8 +327,7 @@ namespace Briteza.Pdm.Addin.Creo
                             .ToDictionary(o => o.id, o => o.GetIntPropVal("lifestate"));
                         foreach (BritezaObject jobjTemp in lstDocTemp)
                         {
-                            long lId = jobjTemp.id;
-                            jobjTemp.SetIntPropVal("lifestate", dicLifeState[lId]);
+                            jobjTemp.SetIntPropVal("lifestate", dicLifeState[jobjTemp.id]);
                         }
 
                         if (_bItr)
@@ -373,9 +368,6 @@ namespace Briteza.Pdm.Addin.Creo
         private Queue<IStepDoUpload> _GetSteps(BritezaObject _jobjParent)
         {
             Queue<IStepDoUpload> retval = new Queue<IStepDoUpload>();
-            var objA = new { AAA = true, BBB = true };
-            var strA = JsonConvert.SerializeObject(objA);
-            var str = JsonConvert.DeserializeObject(strA);
 
             //1.获取集成数据
             retval.Enqueue(_GetIntegrationData(_jobjParent));
