@@ -385,11 +385,8 @@ namespace Briteza.Pdm.Addin.Creo
         {
             BritezaGraphNode jnodeWithChildren = new BritezaGraphNode(_nodeData);
 
-            var webQueryMgr = new WebQueryMgr(null);
-
             if (_nodeData.entity.type.Equals("PlmProductClassification", StringComparison.CurrentCultureIgnoreCase))
             {
-                var webProductClsMgr = new WebSnapshotMgr(null);
                 var lstChildrenGraphNode = PdmWebDRProductClsMgr.ProductClsGetSubProductClsAndProduct(_nodeData.entity.id);
 
                 foreach (var webJnodeChild in lstChildrenGraphNode)
@@ -408,7 +405,6 @@ namespace Briteza.Pdm.Addin.Creo
             }
             else if (_nodeData.entity.type.Equals("PlmProduct", StringComparison.CurrentCultureIgnoreCase))
             {
-                var webProductClsMgr = new WebSnapshotMgr(null);
                 var lstChildrenGraphNode = PdmWebDRProductMgr.ProductGetSubPartAndFolder(_nodeData.entity.id);
 
                 foreach (var webJnodeChild in lstChildrenGraphNode)

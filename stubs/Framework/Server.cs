@@ -108,11 +108,6 @@ namespace Briteza.Base.WebServiceMgr
             return PdmDb.Query("select value from Sys_Config where name = @p0", _strName).Select(o => o.GetPropVal("value")).FirstOrDefault() ?? "";
         }
     }
-
-    public class WebSnapshotMgr
-    {
-        public WebSnapshotMgr(object _ctx) { }
-    }
 }
 
 namespace Briteza.Base.FunctionAssistant
