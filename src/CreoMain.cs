@@ -307,7 +307,7 @@ namespace Briteza.Pdm.Addin.Creo
                                       .GroupBy(o => o.entity.GetPropVal("name"), StringComparer.OrdinalIgnoreCase)
                                       .ToDictionary(k => k.Key, v => v.FirstOrDefault(), StringComparer.OrdinalIgnoreCase);
 
-                if (dictObjDrw == null || dictObjDrw.Count() == 0)
+                if (dictObjDrw == null || dictObjDrw.Count == 0)
                 {
                     BritezaFormMessage.Show("选择的模型下没有图纸文件，无法下发！", emMessageType.emMsgInfo);
                     return 0;
@@ -337,7 +337,7 @@ namespace Briteza.Pdm.Addin.Creo
                 }
 
                 // Progress is measured in local .drw files, not in matched nodes.
-                int nDrwCount = fileArray.Count();
+                int nDrwCount = fileArray.Length;
                 wh.SetMax(nDrwCount);
 
                 //生成结构树
@@ -375,7 +375,7 @@ namespace Briteza.Pdm.Addin.Creo
                     }
 
                     BritezaGraphNode jObjDrw = new BritezaGraphNode(dictObjDrw[strFileName]);
-                    wh.ResetMsg1(string.Format("{0}/{1} {2}", nCount, nDrwCount, Path.GetFileName(strFileName)));
+                    wh.ResetMsg1(string.Format("{0}/{1} {2}", nCount, nDrwCount, strFileName));
 
                     //转化pdf
                     string strPdfPath;

@@ -19,9 +19,9 @@ namespace Briteza.Pdm.Addin.Creo
 
         protected override BritezaGraph _DoExecute(BritezaGraph _jgraph, WaitHelper _waitHelper = null)
         {
-            PropConverter propconvertert = new PropConverter();
+            PropConverter propConverter = new PropConverter();
             //插入结构只有一个根节点
-            BritezaGraphNode orinode = propconvertert.DoConvert(this.m_jgraphStructure.roots[0]);
+            BritezaGraphNode orinode = propConverter.DoConvert(this.m_jgraphStructure.roots[0]);
 
             //得到文件的jtype
             orinode.relation = new BritezaLink();
@@ -37,7 +37,7 @@ namespace Briteza.Pdm.Addin.Creo
             {
                 if (!string.IsNullOrEmpty(ite.entity.GetPropVal("*fullpath*")))
                 {
-                    ite.entity.SetPropVal("FileType_3D", Briteza.Base.DataHandler.FileHelper.GetFileType_3D(ite.entity.GetPropVal("*fullpath*")));
+                    ite.entity.SetPropVal("FileType_3D", FileHelper.GetFileType_3D(ite.entity.GetPropVal("*fullpath*")));
                 }
             }
 

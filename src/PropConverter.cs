@@ -12,9 +12,9 @@ namespace Briteza.Pdm.Addin.Creo
 
         public PropConverter()
         {
-            IList<BritezaObject> lstExtractCfg = SingleFileExtractCfg.GetInstance().GetExtractCfg(".asm", "PdmDocumentRev");
-            (lstExtractCfg as List<BritezaObject>).AddRange(SingleFileExtractCfg.GetInstance().GetExtractCfg(".prt", "PdmDocumentRev"));
-            (lstExtractCfg as List<BritezaObject>).AddRange(SingleFileExtractCfg.GetInstance().GetExtractCfg(".drw", "PdmDocumentRev"));
+            List<BritezaObject> lstExtractCfg = SingleFileExtractCfg.GetInstance().GetExtractCfg(".asm", "PdmDocumentRev");
+            lstExtractCfg.AddRange(SingleFileExtractCfg.GetInstance().GetExtractCfg(".prt", "PdmDocumentRev"));
+            lstExtractCfg.AddRange(SingleFileExtractCfg.GetInstance().GetExtractCfg(".drw", "PdmDocumentRev"));
 
             this.m_lstExtractCfg = lstExtractCfg;
         }
