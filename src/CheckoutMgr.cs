@@ -113,10 +113,10 @@ namespace Briteza.Pdm.Addin.Creo
                             Directory.CreateDirectory(strTargetPath);
                         }
 
-                        PdmDocumentRevRef jnodeWTDoc = new PdmDocumentRevRef(jnodeRootDoc.entity, null, null);
+                        PdmDocumentRevRef refDoc = new PdmDocumentRevRef(jnodeRootDoc.entity, null, null);
                         wait.ResetMsg1("正在下载[" + new BritezaObjectRef(jnodeRootDoc.entity).GetLabel() + "]");
                         // 下载的文件的时候,最后传入的子类型必须为 CreoToolkit
-                        strFilePath = jnodeWTDoc.Download(strTargetPath, "CreoToolkit", wait);
+                        strFilePath = refDoc.Download(strTargetPath, CreoToolkitDefinitation.DownloadCfg, wait);
 
                         if (frmCheckOut.CheckOperate == FormCheckOut3DDocumentRev.emCheckOperate.NotSetReadonlyAndOpenFile)
                         {
@@ -219,7 +219,7 @@ namespace Briteza.Pdm.Addin.Creo
                 {
                     wait.ResetMsg1("出库文件被删除，重新下载中...");
                     PdmDocumentRevRef refDoc = new PdmDocumentRevRef(_jobjDoc, null, null);
-                    strModelFile = refDoc.Download(strLocPath, "CreoToolkit", wait);
+                    strModelFile = refDoc.Download(strLocPath, CreoToolkitDefinitation.DownloadCfg, wait);
                 }
                 else
                 {

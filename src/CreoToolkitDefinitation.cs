@@ -1,5 +1,5 @@
 /*
- * Holds the download configuration name that SendDrs passes when fetching drawings.
+ * Holds the download configuration name that checkout and SendDrs pass when fetching files.
  */
 namespace Briteza.Pdm.Addin.Creo
 {
