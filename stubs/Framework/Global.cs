@@ -21,12 +21,7 @@ namespace Briteza.Base.Global
 
     public class ITMException : Exception
     {
-        public emErrorCodeLevel Level { get; private set; }
-
-        public ITMException(emErrorCodeLevel _level, string _strMsg) : base(_strMsg)
-        {
-            Level = _level;
-        }
+        public ITMException(emErrorCodeLevel _level, string _strMsg) : base(_strMsg) { }
     }
 }
 
@@ -37,12 +32,10 @@ namespace Briteza.Base.CommonDataInfo
     public static class BritezaBaseAppInfo
     {
         public static string m_strAppInnerName = "";
-        public static string m_strVersion = "";
 
         public static void InitApp(emItmAppType _type, string _strVersion, string _strDate, bool _bDebug)
         {
             m_strAppInnerName = _type.ToString();
-            m_strVersion = _strVersion;
         }
     }
 

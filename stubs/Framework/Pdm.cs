@@ -338,11 +338,9 @@ namespace Briteza.Base.ObjectRef
     {
         private readonly BritezaObject m_jobj;
 
-        public BritezaObjectRef() { }
-
         public BritezaObjectRef(BritezaObject _jobj) { m_jobj = _jobj; }
 
-        public string GetLabel() { return m_jobj == null ? "" : m_jobj.GetPropVal("name"); }
+        public string GetLabel() { return m_jobj.GetPropVal("name"); }
 
         public override string ToString() { return GetLabel(); }
     }
